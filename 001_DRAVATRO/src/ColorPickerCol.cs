@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds one colour value and has no behaviour of its own.
+/// </summary>
+public class ColorPickerCol : MonoBehaviour {
+	public Color col;
+}

@@ -1,0 +1,285 @@
+using UnityEngine;
+using System.Collections;
+using DRAVATRO;
+using System.IO.Ports;
+using System.Collections.Generic;
+using LedControllerLib;
+using System;
+using System.Threading;
+
+/// <summary>
+/// Owns the serial LED controller and a worker thread that sends queued per-channel frames, so
+/// callers on the main thread only enqueue copies.
+/// </summary>
+public class LEDManager : Singleton<LEDManager> 
+{
+    [SerializeField]
+    private Color m_Color;
+
+    private Dictionary<int, LEDEventHandler[]> m_ChannelEvent = new Dictionary<int, LEDEventHandler[]>();
+    public static string m_ResourcesFilePath = "LED/LEDEvents";
+
+    [SerializeField]
+    private int m_AmountOfLights = 186;
+    public LEDEvents m_TestEvent;
+    public LEDEventData m_AttractModeEvent;
+    public LEDEventData m_InsertCoinEvent;
+    public LEDEventData m_EducationalStepEvent;
+    public LEDEventData m_GameEvent;
+    public LEDEventData m_VictoryEvent;
+    public LEDEventData m_DefeatEvent;
+
+    [Serializable]
+    public class LEDEventData
+    {
+        public LEDEvents m_Event;
+        public bool m_IsBackGround;
+        public bool m_IsLooping;
+    }
+
+    const int CHANNELCOUNT = 4;
+    const float ATTENUATION = 0.1f;
+    LedController m_LEDController;
+    /// <summary>
+    /// Shared between the main thread and the worker thread; every access goes through m_LockQueue.
+    /// </summary>
+    Queue<LedThreadData> m_LedQueue = new Queue<LedThreadData>();
+    List<LedProtocolTypes.PixelTy[]> m_ColorPaletteList;
+    Thread m_LedThread;
+    bool m_StopThread;
+    object m_LockQueue = new object();
+
+    /// <summary>
+    /// Pixels actually sent per channel, indexed by channel number; it has three entries, so
+    /// AnimateChannel only accepts channels 0 to 2.
+    /// </summary>
+    int[] m_ItemParChannel = new int[] { 120, 120, 186};
+
+    class LedThreadData
+    {
+        public LedThreadData(int i_Channel, LedProtocolTypes.PixelTy[] i_Led)
+        {
+            m_Led = i_Led;
+            m_Channel = i_Channel;
+        }
+
+        public int m_Channel;
+        public LedProtocolTypes.PixelTy[] m_Led;
+    }
+
+    public override void Awake()
+    {
+        base.Awake();
+        // Started in Awake, before Start has opened a port, so frames queued early are dropped by
+        // the worker while m_LEDController is still null.
+        m_LedThread = new Thread(this.StartThread);
+        m_LedThread.Start();
+    }
+
+    void Start()
+    {
+        // Uses the first port on which a controller opens; if none opens, m_LEDController and
+        // m_ColorPaletteList stay null.
+        string[] portNames = SerialPort.GetPortNames();
+        foreach (string portName in portNames)
+        {
+            try 
+            {
+                m_LEDController = new LedController(@"\\.\" + portName, CHANNELCOUNT);
+            }
+            catch(Exception)
+            {
+                m_LEDController = null;
+                continue;
+            }
+
+            m_ColorPaletteList = new List<LedProtocolTypes.PixelTy[]>();
+            for(int i = 0; i < CHANNELCOUNT; ++i)
+            {
+                 m_ColorPaletteList.Add(new LedProtocolTypes.PixelTy[m_AmountOfLights]);
+            }
+            break;
+        }
+    }
+
+    public override void OnDestroy()
+    {
+        // Makes the worker clear the queue and exit on its next pass, which can happen before the
+        // frames TurnOffLED queues next are sent.
+        m_StopThread = true;
+
+        if(m_LEDController != null)
+        {
+            TurnOffLED();
+            m_LEDController.Close();
+            m_LEDController = null;
+        }
+
+        base.OnDestroy();
+    }
+
+    public void TurnOnLED()
+    {
+        // Color channels run 0 to 1, so 1.0 gives 255 and 0.5 gives 127 after truncation.
+        byte redValue = (byte)(m_Color.r * 255);
+        byte greenValue = (byte)(m_Color.g * 255);
+        byte blueValue = (byte)(m_Color.b * 255);
+        // Only channel 2 gets the configured color; the other channels are filled with black.
+        for (int i = 0; i < m_AmountOfLights; ++i)
+        {
+            //CH1 and CH2
+            m_ColorPaletteList[0][i].un8Red = 0;
+            m_ColorPaletteList[0][i].un8Grn = 0;
+            m_ColorPaletteList[0][i].un8Blue = 0;
+
+            m_ColorPaletteList[1][i].un8Red = 0;
+            m_ColorPaletteList[1][i].un8Grn = 0;
+            m_ColorPaletteList[1][i].un8Blue = 0;
+
+            m_ColorPaletteList[2][i].un8Red = redValue;
+            m_ColorPaletteList[2][i].un8Grn = greenValue;
+            m_ColorPaletteList[2][i].un8Blue = blueValue;
+
+            m_ColorPaletteList[3][i].un8Red = 0;
+            m_ColorPaletteList[3][i].un8Grn = 0;
+            m_ColorPaletteList[3][i].un8Blue = 0;
+                       
+        }
+
+        for(int i = 0; i < CHANNELCOUNT; ++i)
+        {
+            AnimateChannel(i, m_ColorPaletteList[i]);
+        }
+    }
+
+    public void TurnOffLED()
+    {
+        // A new struct array is all zeros, so every pixel is sent as black.
+        LedProtocolTypes.PixelTy[] esbPu8Led = new LedProtocolTypes.PixelTy[m_AmountOfLights];
+        for (int channel = 0; channel < CHANNELCOUNT; ++channel)
+        {
+            AnimateChannel(channel, esbPu8Led);
+        }
+    }
+
+    private void StartThread()
+    {
+        // The queue count is read under the lock, but the sleep happens outside it so producers
+        // are not blocked for the 4 ms wait.
+        bool skip = true;
+        m_StopThread = false;
+        while (true)
+        {
+            lock (m_LockQueue)
+            {
+                skip = m_LedQueue.Count == 0;
+                if(m_StopThread)
+                {
+                    m_LedQueue.Clear();
+                    break;
+                }
+            }
+
+            if(skip)
+            {
+                Thread.Sleep(4);
+                continue;
+            }
+            LedThreadData led;
+            // Only this thread dequeues, so the queue cannot have emptied since the count check.
+            lock (m_LockQueue)
+            {
+                led = m_LedQueue.Dequeue();
+            }
+            if (m_LEDController != null)
+            {
+                m_LEDController.SendPassThruSingleChannel(led.m_Channel, led.m_Led);
+            }
+        }
+    }
+
+    public void AnimateChannel(int i_Channel, LedProtocolTypes.PixelTy[] i_AnimationKeyFrame)
+    {
+        // Copies exactly the channel's pixel count, so the caller may keep reusing its buffer; the
+        // source must hold at least that many pixels or Array.Copy throws.
+        LedProtocolTypes.PixelTy[] arr = new LedProtocolTypes.PixelTy[m_ItemParChannel[i_Channel]];
+        Array.Copy(i_AnimationKeyFrame, arr, m_ItemParChannel[i_Channel]);
+        lock (m_LockQueue)
+        {
+            m_LedQueue.Enqueue(new LedThreadData(i_Channel, arr));
+        }
+   }
+
+    public void PlayEvent(LEDEventData i_EventData)
+    {
+        PlayEvent(i_EventData.m_Event, i_EventData.m_IsBackGround, i_EventData.m_IsLooping);
+    }
+
+    /// <summary>
+    /// Loads the LEDEvent asset named after the enum value under Resources/LED/LEDEvents; a missing
+    /// asset is ignored silently.
+    /// </summary>
+    public void PlayEvent(LEDEvents i_Event, bool i_IsBackground, bool i_IsLooping = false)
+    {
+        if(i_Event == LEDEvents.NONE)
+        {
+            return;
+        }
+
+        string filePath = string.Format("{0}/{1}", m_ResourcesFilePath, i_Event.ToString());
+        LEDEvent animation = Resources.Load<LEDEvent>(filePath);
+        if (animation != null)
+        {
+            GameObject newHandler = new GameObject();
+            newHandler.transform.SetParent(transform);
+            newHandler.name = "EventAnimation-" + i_Event.ToString();
+            LEDEventHandler anim = newHandler.AddComponent<LEDEventHandler>();
+            anim.Setup(animation, i_IsBackground, i_IsLooping, OnEventCompleted);
+        }
+    }
+   
+    /// <summary>
+    /// Each channel holds two slots: [0] background, [1] foreground. A new handler pauses the
+    /// background and ends any foreground before it takes its slot.
+    /// </summary>
+    public void RegisterChannel(LEDEventHandler i_Handler, int i_Channel)
+    {
+        if(m_ChannelEvent.ContainsKey(i_Channel))
+        {
+            //previous event is paused
+            if (m_ChannelEvent[i_Channel][0] != null)
+            {
+                m_ChannelEvent[i_Channel][0].PauseChannel(i_Channel, true);
+            }
+
+            if (m_ChannelEvent[i_Channel][1] != null)
+            {
+                m_ChannelEvent[i_Channel][1].EndEvent();
+            }
+            m_ChannelEvent[i_Channel][i_Handler.IsBackground ? 0 : 1] = i_Handler;
+        }
+        else
+        {
+            // First registration always goes in slot 0, even for a foreground handler.
+            m_ChannelEvent.Add(i_Channel, new LEDEventHandler[2] { i_Handler, null });
+        }
+    }
+
+    public void UnregisterChannel(LEDEventHandler i_Handler, int i_Channel)
+    {
+        if (i_Handler != null && m_ChannelEvent.ContainsKey(i_Channel))
+        {
+            if (!i_Handler.IsBackground)
+            {
+                // When a foreground event leaves, the background on that channel resumes; this
+                // assumes slot 0 is not null.
+                m_ChannelEvent[i_Channel][0].PauseEvent(false);
+            }
+            m_ChannelEvent[i_Channel][i_Handler.IsBackground ? 0 : 1] = null;
+        }
+    }
+
+    void OnEventCompleted(bool i_IsBackground, bool i_IsLooping)
+    {
+    }
+}
