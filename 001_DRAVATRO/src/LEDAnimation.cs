@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using LedControllerLib.LedProtocolTypes;
+using static LedControllerLib.LedProtocolTypes;
 using UnityEngine;
 
 

@@ -1,5 +1,5 @@
 using System;
-using LedControllerLib.LedProtocolTypes;
+using static LedControllerLib.LedProtocolTypes;
 using DRAVATRO;
 using UnityEngine;
 

@@ -50,10 +50,10 @@ public class LEDManager : Singleton<LEDManager>
     object m_LockQueue = new object();
 
     /// <summary>
-    /// Pixels actually sent per channel, indexed by channel number; it has three entries, so
-    /// AnimateChannel only accepts channels 0 to 2.
+    /// Pixels actually sent per channel, indexed by channel number; one entry for each of the
+    /// CHANNELCOUNT channels.
     /// </summary>
-    int[] m_ItemParChannel = new int[] { 120, 120, 186};
+    int[] m_ItemParChannel = new int[] { 120, 120, 186, 120};
 
     class LedThreadData
     {

@@ -30,6 +30,7 @@ public class OperatorMenu : Singleton<OperatorMenu>
     public const int DEFAULT_JACKPOT = 0x03E8;
     public const int DEFAULT_JACKPOT_MINIMUM = 0x0050;
     public const int DEFAULT_STARTING_JACKPOT_VALUE = 0x0078;
+    public enum EOptionState { TICKET_1 = 1, TICKET_2 = 2 } // units per ticket, the values of m_TicketValue
 	#endregion
 	#region VARIABLES
 

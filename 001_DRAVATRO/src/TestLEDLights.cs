@@ -4,7 +4,7 @@ using System.IO.Ports;
 using System.Collections.Generic;
 
 using LedControllerLib;
-using LedControllerLib.LedProtocolTypes;
+using static LedControllerLib.LedProtocolTypes;
 
 /// <summary>
 /// Debug script that streams a moving light pattern to four LED channels over the first serial port

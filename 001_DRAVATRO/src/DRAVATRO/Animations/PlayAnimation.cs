@@ -166,7 +166,7 @@ namespace DRAVATRO.Animations
             // Waits the clip's length in scaled time, so timeScale stretches the delay. The
             // coroutine stops if this object is disabled.
             yield return new WaitForSeconds(i_Info.m_AnimIn.length);
-            i_Info.m_Anim.Play(i_Info.m_AnimIdle);
+            i_Info.m_Anim.Play(i_Info.m_AnimIdle.name);
         }
 
     }

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the level objects the camera can run into (obstacles, environments). No members.
+/// </summary>
+public interface ICameraCollidable
+{
+}
