@@ -50,12 +50,12 @@ namespace DRAVATRO.Tests
 
         bool WaitFor(Func<List<string>, bool> i_Done)
         {
-            long l_Deadline = Environment.TickCount64 + TIMEOUT_MS;
+            long l_Deadline = System.Environment.TickCount64 + TIMEOUT_MS;
             lock (m_Lines)
             {
                 while (!i_Done(m_Lines))
                 {
-                    long l_Left = l_Deadline - Environment.TickCount64;
+                    long l_Left = l_Deadline - System.Environment.TickCount64;
                     if (l_Left <= 0)
                         return false;
                     Monitor.Wait(m_Lines, (int)l_Left);

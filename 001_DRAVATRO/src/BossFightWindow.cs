@@ -31,11 +31,11 @@ public class BossFightWindow : BaseWindow
 		{
 			if(GameplayManager.Instance.Players[i].Character.m_CharacterId == PlayerID.One && !GameplayManager.Instance.Players[i].Character.IsDeadOrDying)
             {
-                m_P1Trigger.Setup(PlayerID.One);
+                m_P1Trigger.Setup((int)PlayerID.One);
             }
 			else if(GameplayManager.Instance.Players[i].Character.m_CharacterId == PlayerID.Two && !GameplayManager.Instance.Players[i].Character.IsDeadOrDying)
             {
-                m_P2Trigger.Setup(PlayerID.Two);
+                m_P2Trigger.Setup((int)PlayerID.Two);
             }
 		}
 	}

@@ -74,10 +74,7 @@ public class LevelGenerator : Singleton<LevelGenerator> {
 			
 				for( int i = 0; i < m_Characters.Count; i++ ) {
 
-					if( m_Characters[i].m_CharacterId == Character.eID.PETER_PARKER ) {
-
-						m_Characters[i].OpenWings();
-					}
+					m_Characters[i].OpenWings();
 
 					m_Characters[i].ToggleProjector( true );
 				}

@@ -93,7 +93,7 @@ public class Obstacle : MonoBehaviour, ICameraCollidable
     [Enum(typeof(ObstacleManager.ObstacleType))]
     public string                               m_ForcedObstacleType = "NONE";
     
-    public ObstacleManager.ObstacleType         m_ObstacleType = ObstacleManager.ObstacleType.GROUND;
+    public ObstacleManager.ObstacleType         m_ObstacleType = ObstacleManager.ObstacleType.NONE;
 
     public Transform                            m_Laser;
 
@@ -432,7 +432,7 @@ public class Obstacle : MonoBehaviour, ICameraCollidable
 	protected virtual void InitGhost(PlayerID i_CharacterId, PlayerID i_PathId)
 	{
 		m_ID = i_CharacterId;
-		m_CharacterGhosts[(int)i_CharacterId].Init(i_CharacterId, m_CharacterActions[(int)i_PathId], m_AutomaticTrigger, isReflexObstacle: false, rotationSpeed: m_RotationSpeedOverride);
+		m_CharacterGhosts[(int)i_CharacterId].Init(i_CharacterId, m_CharacterActions[(int)i_PathId], m_AutomaticTrigger, i_ReflexObstacle: false, i_RotationSpeedOverride: m_RotationSpeedOverride);
 	}
 
 	private bool ObstacleHasAction(CharacterActions.eCharacterActionType i_Action)

@@ -21,7 +21,7 @@ public class OnePlayerResultDisplay : ResultDisplay
         base.SetupDisplay();
         
         // Player one gets this layout if present; every other case uses player two's layout.
-        if (GameplayManager.Instance.GetSpecificPlayer(PlayerID.ID.player1) != null)
+        if (GameplayManager.Instance.GetSpecificPlayer(PlayerID.One) != null)
         {
             m_BG.sprite = m_Bg_PlayerOne;
             m_Spiderman_PlayerTwo.SetActive(false);

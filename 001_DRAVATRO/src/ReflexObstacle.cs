@@ -18,7 +18,7 @@ public class ReflexObstacle : Obstacle
     private bool m_MovingObstacle = false;
     private float m_RatioOfPath = 0.0f;
 
-    private PlayerID m_PlayerId = PlayerID.Child1;
+    private PlayerID m_PlayerId = PlayerID.One;
 
     private Transform[] m_MovementPath;
 
@@ -111,7 +111,7 @@ public class ReflexObstacle : Obstacle
         if (tCharacter.IsDeadOrDying)
         {
             // If the tracked character is dead or dying, the other one drives the movement.
-            tCharacter = (m_PlayerId == PlayerID.Child1) ? LevelManager.Instance.Characters[(int)PlayerID.Child2] : LevelManager.Instance.Characters[(int)PlayerID.Child1];
+            tCharacter = (m_PlayerId == PlayerID.One) ? LevelManager.Instance.Characters[(int)PlayerID.Two] : LevelManager.Instance.Characters[(int)PlayerID.One];
         }
 
         Vector3 tCharacterPosition = tCharacter.transform.position;

@@ -70,7 +70,7 @@ public class ResultWindow : BaseWindow
 		bool firstPlayerHasWon   = false;
 		bool secondPlayerHasWon  = false;
 
-		GameObject playerObject = Singleton<GameplayManager>.Instance.GetSpecificPlayer(0);
+		Player playerObject = Singleton<GameplayManager>.Instance.GetSpecificPlayer(0);
 		if ( playerObject != null )
 		{
 			ScoreManager.ScoreInfos infos = Singleton<ScoreManager>.Instance.GetPlayerScoreInfos( PlayerID.One );

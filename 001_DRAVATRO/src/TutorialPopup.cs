@@ -110,7 +110,7 @@ public class TutorialPopup : DRAVATRO.BaseWindow
             m_SinglePlayerMessage.text = LocalizationManager.Instance.GetString(LocID.id_Tutorial_TooLate);
         }
 
-        if (m_Characters[0].m_CharacterId == PlayerID.ID.player1)
+        if (m_Characters[0].m_CharacterId == PlayerID.One)
         {
             // Shows the id's integer value plus one, so 0 reads as 1. Player1 gets the red
             // gradient and the other player the blue one.
@@ -156,7 +156,7 @@ public class TutorialPopup : DRAVATRO.BaseWindow
             // needs no press.
             if(m_Characters[i].IsTutoFailed)
             {
-                if(m_Characters[i].m_CharacterId == PlayerID.ID.player1)
+                if(m_Characters[i].m_CharacterId == PlayerID.One)
                 {
                     if(m_Characters[i].IsStumbling)
                     {
@@ -199,7 +199,7 @@ public class TutorialPopup : DRAVATRO.BaseWindow
             }
             else
             {
-                if (m_Characters[i].m_CharacterId == PlayerID.ID.player1)
+                if (m_Characters[i].m_CharacterId == PlayerID.One)
                 {
                     m_MultiPlayerMessages[0].enabled = false;
                     m_MultiPlayerPlayers[0].enabled = false;
@@ -244,7 +244,7 @@ public class TutorialPopup : DRAVATRO.BaseWindow
             return;
         }
 
-        if (m_Characters[0].m_CharacterId == PlayerID.ID.player1)
+        if (m_Characters[0].m_CharacterId == PlayerID.One)
         {
             if (DRAVATROInputManager.Instance.GetLeftKeyDown())
             {
@@ -276,7 +276,7 @@ public class TutorialPopup : DRAVATRO.BaseWindow
     {
         for(int i = 0; i < m_Characters.Count; ++i)
         {
-            if (m_Characters[i].m_CharacterId == PlayerID.ID.player1)
+            if (m_Characters[i].m_CharacterId == PlayerID.One)
             {
                 if(!m_MultiPlayerTryAgain[0].enabled)
                 {

@@ -77,8 +77,8 @@ public class WebSwingAnimationSetter : MonoBehaviour {
 
     public void OpenWings()
     {
-        // Only the SpiderMan character gets wings; other characters ignore this event.
-        if (m_Character.m_CharacterId == Character.eCharacter.SpiderMan) m_Character.OpenWings();
+        // Every player runs the same hero, so every character opens its wings.
+        m_Character.OpenWings();
     }
 
     public void ToggleProjector()
