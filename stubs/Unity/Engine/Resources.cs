@@ -294,7 +294,7 @@ namespace UnityEngine
             }
             if (v.ValueKind == JsonValueKind.Object && (t.IsValueType || Serializer.IsSerializableClass(t) || (Serializer.IsEngineType(t) && !t.IsAbstract)))
             {
-                object l_Instance = Activator.CreateInstance(t, true);
+                object l_Instance = Serializer.NewInstance(t);
                 SetMembers(l_Instance, v, i_Ctx, i_Where);
                 return l_Instance;
             }

@@ -63,8 +63,11 @@ namespace UnityEngine
             && t.Assembly != typeof(object).Assembly && (IsEngineType(t) || t.IsDefined(typeof(SerializableAttribute), false));
 
         internal static bool IsSerializableClass(Type t) => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition && !typeof(Object).IsAssignableFrom(t)
-            && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly && t.IsDefined(typeof(SerializableAttribute), false)
-            && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null;
+            && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly && t.IsDefined(typeof(SerializableAttribute), false);
+
+        /// <summary>A [Serializable] class instance as Unity's serializer makes it: by its parameterless constructor, else without any.</summary>
+        internal static object NewInstance(Type t) => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+            ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
         #region Defaults and placeholders
         /// <summary>After AddComponent: Unity's serialized defaults and blank placeholders (the game's own components only).</summary>
@@ -91,7 +94,7 @@ namespace UnityEngine
                 if (l_Value == null)
                 {
                     l_Value = t == typeof(string) ? "" : ElementType(t) is Type l_E ? (t.IsArray ? Array.CreateInstance(l_E, 0) : Activator.CreateInstance(t))
-                        : IsSerializableClass(t) && i_Depth < c_MaxDepth ? Activator.CreateInstance(t, true) : null;
+                        : IsSerializableClass(t) && i_Depth < c_MaxDepth ? NewInstance(t) : null;
                     l_F.SetValue(i_Target, l_Value);
                 }
                 if (l_Value != null && IsSerializableClass(t))
@@ -102,7 +105,7 @@ namespace UnityEngine
                 {
                     for (int i = 0; i < l_List.Count; i++)
                     {
-                        l_List[i] ??= Activator.CreateInstance(ElementType(t), true);
+                        l_List[i] ??= NewInstance(ElementType(t));
                         InitDefaults(l_List[i], i_Depth + 1);
                     }
                 }
@@ -266,7 +269,7 @@ namespace UnityEngine
             }
             if (t != null && i_Depth < c_MaxDepth && ((IsSerializableStruct(t) && !IsEngineType(t)) || IsSerializableClass(t)))
             {
-                object l_Copy = t.IsValueType ? i_Value : Activator.CreateInstance(t, true);
+                object l_Copy = t.IsValueType ? i_Value : NewInstance(t);
                 CopyFields(i_Value, l_Copy, i_Map, i_Depth + 1);
                 return l_Copy;
             }

@@ -1,0 +1,42 @@
+// Test helper: a fresh scene per test, built from the manager prefabs as the start builds it.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DRAVATRO.Tests
+{
+    public abstract class GameScene : IDisposable
+    {
+        protected readonly StringWriter m_Screen = new StringWriter();
+
+        protected GameScene()
+        {
+            UnityHost.Reset();
+            UnityHost.Output = m_Screen;
+        }
+
+        protected static GameObject Load(string i_Manager)
+        {
+            GameObject l_Manager = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Managers/" + i_Manager));
+            l_Manager.name = i_Manager;
+            return l_Manager;
+        }
+
+        protected static void Run(float i_Seconds, float i_Frame = 1f / 60f)
+        {
+            for (float l_Time = 0f; l_Time < i_Seconds - 1e-4f; l_Time += i_Frame)
+            {
+                UnityHost.RunFrame(i_Frame);
+            }
+        }
+
+        public virtual void Dispose()
+        {
+            UnityHost.Reset();
+            UnityHost.Output = Console.Out;
+        }
+    }
+}
