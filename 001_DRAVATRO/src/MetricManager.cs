@@ -140,9 +140,9 @@ public class MetricManager: Singleton<MetricManager>
 		int argumentCount = 0;
 		for(int i = 0 ; i < ao_Arguments.Length ; i++)
 		{
-            // In single-player mode the keys skip slots: argument indexes 0, 1, 2, 3 map to a0,
-            // a1, a4, a6, and 6 is then moved to 7. So index 3 becomes a7, and index 4 becomes a7
-            // as well, which makes Add throw on the duplicate key.
+            // In single-player mode the keys skip slots: argument indexes 0, 1, 2, 3, 4 give slots
+            // 0, 1, 4, 6, 7. Key a6 is never used, so slots from 6 up move one further: the keys
+            // are a0, a1, a4, a7, a8.
             if (i_SinglePlayer)
             {
                 argumentCount = (i > 2 ? i + 3 : (i > 1 ? i + 2 : i));
@@ -152,9 +152,9 @@ public class MetricManager: Singleton<MetricManager>
                 argumentCount = i;
             }
 
-            if (argumentCount == 6)
+            if (argumentCount >= 6)
             {
-                argumentCount = 7;
+                argumentCount++;
             }
             metricDic.Add("a" + argumentCount.ToString(), ao_Arguments[i]);
 
@@ -165,6 +165,7 @@ public class MetricManager: Singleton<MetricManager>
 		   m_UnsentMetricJSONDataList.Add(metricDic);
 		}
 
+        SendMetrics();
         return true;
     }
     
