@@ -37,9 +37,13 @@ namespace DRAVATRO
         /// </summary>
         private readonly ConcurrentQueue<Action> m_Results = new ConcurrentQueue<Action>();
 
+        /// <summary>
+        /// The setting, else the environment variable DRAVATRO_SERVER_ADDRESS; empty turns the
+        /// server off.
+        /// </summary>
         public string ServerAddress
         {
-            get { return m_ServerAddress; }
+            get { return string.IsNullOrEmpty(m_ServerAddress) ? System.Environment.GetEnvironmentVariable("DRAVATRO_SERVER_ADDRESS") ?? string.Empty : m_ServerAddress; }
         }
 
         /// <summary>
