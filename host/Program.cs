@@ -11,7 +11,30 @@ static class Program
     // The managers of 001_DRAVATRO/Resources/Managers/, in the order the scene creates them.
     static readonly string[] MANAGERS =
     {
+        "UpdateManager",
+        "CallbackQueueManager",
+        "PoolManager",
+        "AudioManager",
+        "LocalizationManager",
+        "SaveGameManager",
+        "ApplicationManager",
+        "FogManager",
+        "ServerRequestManager",
+        "WindowManager",
+        "KaboomAdrioFx",
+        "KaboomManager",
+        "DRAVATROInputManager",
+        "ArcadeManager",
+        "OperatorMenu",
+        "ScoreManager",
+        "DifficultyManager",
         "LEDManager",
+        "ObstacleManager",
+        "LevelManager", // holds the CameraController rig, whose camera is its m_Camera
+        "LevelGenerator",
+        "BossManager",
+        "GameplayManager",
+        "MetricManager",
     };
 
     const float FRAME_TIME = 1f / 60f;

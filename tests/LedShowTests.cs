@@ -70,6 +70,10 @@ namespace DRAVATRO.Tests
 
             LEDManager.Instance.TurnOffLED();
             Assert.True(l_Board.WaitForLine("strip 3: 120 LEDs:" + string.Concat(Enumerable.Repeat(" (0,0,0)", 120))), l_Board.Output);
+
+            // The worker must have had the board's last answer before the board goes away.
+            typeof(LEDManager).GetField("m_StopThread", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(LEDManager.Instance, true);
+            ((System.Threading.Thread)typeof(LEDManager).GetField("m_LedThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LEDManager.Instance)).Join();
         }
     }
 }
