@@ -6,10 +6,10 @@ using System.Diagnostics;
 using System.Threading;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
     // The managers of 001_DRAVATRO/Resources/Managers/, in the order the scene creates them.
-    static readonly string[] MANAGERS =
+    public static readonly string[] MANAGERS =
     {
         "UpdateManager",
         "CallbackQueueManager",
@@ -41,12 +41,7 @@ static class Program
 
     static int Main()
     {
-        // The game's scripts, found by name as Unity finds a scene's components.
-        System.Reflection.Assembly.Load("DRAVATRO");
-        foreach (string l_Name in MANAGERS)
-        {
-            UnityEngine.Object.Instantiate(Resources.Load("Managers/" + l_Name)).name = l_Name;
-        }
+        CreateScene();
 
         var l_Keys = new BlockingCollection<KeyCode>();
         var l_Reader = new Thread(() => ReadKeys(l_Keys)) { IsBackground = true };
@@ -69,6 +64,19 @@ static class Program
         }
         UnityHost.Quit();
         return 0;
+    }
+
+    /// <summary>
+    /// The scene: one object per manager, instantiated from its prefab.
+    /// </summary>
+    public static void CreateScene()
+    {
+        // The game's scripts, found by name as Unity finds a scene's components.
+        System.Reflection.Assembly.Load("DRAVATRO");
+        foreach (string l_Name in MANAGERS)
+        {
+            UnityEngine.Object.Instantiate(Resources.Load("Managers/" + l_Name)).name = l_Name;
+        }
     }
 
     static bool Press(KeyCode i_Key)

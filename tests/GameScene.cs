@@ -11,11 +11,18 @@ namespace DRAVATRO.Tests
     public abstract class GameScene : IDisposable
     {
         protected readonly StringWriter m_Screen = new StringWriter();
+        readonly string m_StartDirectory = Directory.GetCurrentDirectory();
+
+        /// <summary>
+        /// Each test runs in a folder of its own: the save file, the backups and the watchdog files go there.
+        /// </summary>
+        protected readonly string m_WorkDirectory = Directory.CreateTempSubdirectory("dravatro-test-").FullName;
 
         protected GameScene()
         {
             UnityHost.Reset();
             UnityHost.Output = m_Screen;
+            Directory.SetCurrentDirectory(m_WorkDirectory);
         }
 
         protected static GameObject Load(string i_Manager)
@@ -23,6 +30,15 @@ namespace DRAVATRO.Tests
             GameObject l_Manager = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Managers/" + i_Manager));
             l_Manager.name = i_Manager;
             return l_Manager;
+        }
+
+        /// <summary>
+        /// The scene as the start creates it, run until the attract screen shows.
+        /// </summary>
+        protected static void Boot()
+        {
+            Program.CreateScene();
+            Run(1f);
         }
 
         protected static void Run(float i_Seconds, float i_Frame = 1f / 60f)
@@ -37,6 +53,8 @@ namespace DRAVATRO.Tests
         {
             UnityHost.Reset();
             UnityHost.Output = Console.Out;
+            Directory.SetCurrentDirectory(m_StartDirectory);
+            Directory.Delete(m_WorkDirectory, true);
         }
     }
 }
