@@ -25,8 +25,8 @@ public static class Program
         "KaboomManager",
         "DRAVATROInputManager",
         "ArcadeManager",
+        "ScoreManager",  // loads its score history before OperatorMenu's load sets the bonus target from it
         "OperatorMenu",
-        "ScoreManager",
         "DifficultyManager",
         "LEDManager",
         "ObstacleManager",

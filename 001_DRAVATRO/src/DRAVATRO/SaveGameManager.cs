@@ -11,9 +11,10 @@ namespace DRAVATRO
     /// registrant (keyed by its full type name) owns one binary block. Register loads the
     /// registrant's block at once, or resets it when there is none or it cannot be read, so the
     /// data is ready as soon as Register returns. SaveAllData writes every block to the file at
-    /// once; blocks of keys not registered in this run are kept as they are.
+    /// once; blocks of keys not registered in this run are kept as they are. A file of an older
+    /// version, or a block whose checksum does not match, is not loaded: its registrants reset.
     /// File layout: int magic, int version, int block count, then per block: string key,
-    /// int length, bytes.
+    /// int length, int checksum, bytes.
     /// </summary>
     public class SaveGameManager : Singleton<SaveGameManager>
     {
@@ -158,17 +159,33 @@ namespace DRAVATRO
                     int l_Version = l_Reader.ReadInt32();
                     int l_Count = l_Reader.ReadInt32();
                     m_FileVersion = l_Version;
+                    if (l_Version < FILE_VERSION)
+                    {
+                        // Blocks of an older layout are not read: every registrant resets.
+                        Debug.LogWarning("SaveGameManager: " + l_Path + " is from version " + l_Version + ", the data is reset");
+                        return;
+                    }
 
                     for (int i = 0; i < l_Count; i++)
                     {
                         string l_Key = l_Reader.ReadString();
                         int l_Length = l_Reader.ReadInt32();
+                        int l_Checksum = l_Reader.ReadInt32();
                         if (l_Length < 0 || l_Length > l_Stream.Length - l_Stream.Position)
                         {
                             throw new InvalidDataException("bad block length");
                         }
 
-                        m_Blocks[l_Key] = l_Reader.ReadBytes(l_Length);
+                        byte[] l_Block = l_Reader.ReadBytes(l_Length);
+                        // A damaged block is left out: its registrant resets.
+                        if (Checksum(l_Block) == l_Checksum)
+                        {
+                            m_Blocks[l_Key] = l_Block;
+                        }
+                        else
+                        {
+                            Debug.LogWarning("SaveGameManager: the saved data of " + l_Key + " is damaged, it is reset");
+                        }
                     }
                 }
             }
@@ -198,6 +215,7 @@ namespace DRAVATRO
                     {
                         l_Writer.Write(l_Block.Key);
                         l_Writer.Write(l_Block.Value.Length);
+                        l_Writer.Write(Checksum(l_Block.Value));
                         l_Writer.Write(l_Block.Value);
                     }
                 }
@@ -210,6 +228,19 @@ namespace DRAVATRO
             {
                 Debug.LogError("SaveGameManager: writing " + l_Path + " failed: " + l_Exception.Message);
             }
+        }
+
+        /// <summary>
+        /// FNV-1a hash of a block, to tell a damaged block from a good one.
+        /// </summary>
+        private static int Checksum(byte[] i_Block)
+        {
+            uint l_Hash = 2166136261;
+            foreach (byte l_Byte in i_Block)
+            {
+                l_Hash = (l_Hash ^ l_Byte) * 16777619;
+            }
+            return (int)l_Hash;
         }
     }
 }

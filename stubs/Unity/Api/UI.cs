@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI (Graphic, MaskableGraphic, Image, Text, Selectable, Button, Toggle): state only; Text changes are printed.
+// Stand-in for UnityEngine.UI (Graphic, MaskableGraphic, Image, Text, Selectable, Button, Toggle): state only; Text changes are printed (once shown), Button clicks run their wired calls.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -42,6 +42,8 @@ namespace UnityEngine.UI
     public partial class Text : MaskableGraphic
     {
         [SerializeField] private string m_Text = "";
+        /// <summary>A change made while the text was hidden shows when it becomes visible.</summary>
+        private bool m_ChangedHidden;
 
         public virtual string text
         {
@@ -52,8 +54,18 @@ namespace UnityEngine.UI
                 if (l_Value != m_Text)
                 {
                     m_Text = l_Value;
+                    m_ChangedHidden = !gameObject.activeInHierarchy;
                     UnityHost.PrintText(this, l_Value);
                 }
+            }
+        }
+
+        private void OnEnable()
+        {
+            if (m_ChangedHidden)
+            {
+                m_ChangedHidden = false;
+                UnityHost.PrintText(this, m_Text);
             }
         }
     }
@@ -78,8 +90,18 @@ namespace UnityEngine.UI
         }
     }
 
-    public partial class Button : Selectable
+    /// <summary>A click (ExecuteEvents' pointer click) on an interactable button runs the calls wired to it in the data.</summary>
+    public partial class Button : Selectable, IPointerClickHandler
     {
+        [SerializeField] private Events.UnityEvent m_OnClick = new Events.UnityEvent();
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (interactable)
+            {
+                m_OnClick.Invoke();
+            }
+        }
     }
 
     public partial class Toggle : Selectable
