@@ -307,9 +307,21 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
         }
     }
 
+    /// <summary>
+    /// On the four-feeder cabinet the players are owed what their feeders (0 and 1) still owe.
+    /// </summary>
     public void GetTicketsOwed(ref ushort i_Tickets1, ref ushort i_Tickets2)
     {
-        KaboomManager.Instance.GetTicketsOwed(ref i_Tickets1, ref i_Tickets2);
+        KaboomManager l_Kaboom = KaboomManager.Instance;
+        if (l_Kaboom.m_KaboomBoard == KaboomManager.KaboomBoard.KaboomAdrioFxPlusFourFeeders)
+        {
+            l_Kaboom.GetTicketsOwed(0, ref i_Tickets1);
+            l_Kaboom.GetTicketsOwed(1, ref i_Tickets2);
+        }
+        else
+        {
+            l_Kaboom.GetTicketsOwed(ref i_Tickets1, ref i_Tickets2);
+        }
     }
 
     public bool IsTicketFeederBusy()

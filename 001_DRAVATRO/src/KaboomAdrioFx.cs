@@ -432,7 +432,7 @@ public class KaboomAdrioFx : Singleton<KaboomAdrioFx>
         // it is fed after recovery.
         m_ticketGive += i_ticket;
 
-        if (b_finalize && OperatorMenu.Instance.m_SaveInfo.m_TicketValue == (int)OperatorMenu.EOptionState.TICKET_2)
+        if (b_finalize && OperatorMenu.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2)
         {
             // odd amount of tickets are rounded
             if ((m_ticketGive & 0x01) != 0) // check if it is odd
@@ -625,9 +625,9 @@ public class KaboomAdrioFx : Singleton<KaboomAdrioFx>
 
     UInt16 GetTicketValue()
     {
-        // Out-of-range saved settings are clamped to TICKET_1..TICKET_2, so every divisor stays in
-        // that range.
-        UInt16 ticketValue = (UInt16) OperatorMenu.Instance.m_SaveInfo.m_TicketValue;
+        // Out-of-range saved settings (and the 0 read before the settings are loaded) are clamped to
+        // TICKET_1..TICKET_2, so every divisor stays in that range.
+        UInt16 ticketValue = (UInt16) OperatorMenu.Instance.TicketValue;
 
         if (ticketValue < (UInt16)OperatorMenu.EOptionState.TICKET_1)
         {

@@ -383,7 +383,7 @@ public class KaboomAdrioFxPlus : Singleton<KaboomAdrioFxPlus>
         mb_CalculateTicketOwed = true;
         m_ticketGive += i_ticket;
         //makes sure last tick is multiple of 2
-        if ((b_finalize == true) && (Singleton<OperatorMenu>.Instance.m_SaveInfo.m_TicketValue == 2) && ((m_ticketGive & 1) != 0))
+        if ((b_finalize == true) && (Singleton<OperatorMenu>.Instance.TicketValue == 2) && ((m_ticketGive & 1) != 0))
         {
             ++m_ticketGive;
         }
@@ -543,7 +543,7 @@ public class KaboomAdrioFxPlus : Singleton<KaboomAdrioFxPlus>
 
     private UInt16 GetTicketValue()
     {
-        UInt16 l_ticketValue = (UInt16)Singleton<OperatorMenu>.Instance.m_SaveInfo.m_TicketValue;
+        UInt16 l_ticketValue = (UInt16)Singleton<OperatorMenu>.Instance.TicketValue;
         // The operator setting is clamped to 1 or 2 units per ticket. This keeps the divisions
         // above from using zero.
         if (l_ticketValue < 1)

@@ -453,7 +453,7 @@ public class KaboomAdrioFxPlusFourFeeders
     private UInt16 GetTicketValue()
     {
         // Clamped to TICKET_1..TICKET_2, so the divisions by it never use zero.
-        UInt16 l_ticketValue = (UInt16)Singleton<OperatorMenu>.Instance.m_SaveInfo.m_TicketValue;
+        UInt16 l_ticketValue = (UInt16)Singleton<OperatorMenu>.Instance.TicketValue;
         if (l_ticketValue < (UInt16)OperatorMenu.EOptionState.TICKET_1)
         {
             l_ticketValue = (UInt16)OperatorMenu.EOptionState.TICKET_1;

@@ -67,6 +67,10 @@ public class KaboomManager : DRAVATRO.Singleton<KaboomManager>
 
     private bool m_DeleteFiles = true;
 
+    // The owed tickets (in units) last written by BackupTickets.
+    private ushort m_BackedUpTickets1 = 0;
+    private ushort m_BackedUpTickets2 = 0;
+
     //-----------------------------------------------------------------------
     public override void Awake()
     {
@@ -219,6 +223,24 @@ public class KaboomManager : DRAVATRO.Singleton<KaboomManager>
         else if (m_KaboomAdrioFxPlusFourFeeders != null)
         {
             m_KaboomAdrioFxPlusFourFeeders.Update();
+        }
+
+        // The tickets owed change as tickets are given and fed; each change is backed up in units,
+        // which LoadBackupTickets gives again after a restart.
+        if (m_BackupTickets)
+        {
+            ushort l_Owed1 = 0;
+            ushort l_Owed2 = 0;
+            GetCurrentTicketsOwed(ref l_Owed1, ref l_Owed2);
+            int l_TicketValue = Mathf.Clamp(OperatorMenu.Instance.TicketValue, (int)OperatorMenu.EOptionState.TICKET_1, (int)OperatorMenu.EOptionState.TICKET_2);
+            l_Owed1 = (ushort)(l_Owed1 * l_TicketValue);
+            l_Owed2 = (ushort)(l_Owed2 * l_TicketValue);
+            if (l_Owed1 != m_BackedUpTickets1 || l_Owed2 != m_BackedUpTickets2)
+            {
+                m_BackedUpTickets1 = l_Owed1;
+                m_BackedUpTickets2 = l_Owed2;
+                BackupTickets(l_Owed1, l_Owed2);
+            }
         }
     }
 

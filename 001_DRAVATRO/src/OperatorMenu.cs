@@ -1331,7 +1331,7 @@ public class OperatorMenu : Singleton<OperatorMenu>
     {
         m_TooManyCredits = false;
         if(Singleton<KaboomManager>.Instance != null)
-       		 Singleton<KaboomManager>.Instance.SetCoinCount(0, 0);
+       		 Singleton<KaboomManager>.Instance.SetCoinCount((ushort)0, (ushort)0);
         ToggleOperatorMenu();
     }
 
