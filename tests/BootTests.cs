@@ -35,7 +35,22 @@ namespace DRAVATRO.Tests
             Assert.Contains("[Windows/AttractModeWindow/Menu/CallToAction/LabelInsertCredits] INSERT CREDITS", m_Screen.ToString());
             Assert.Contains("[Windows/OperatorPopup/Version]", m_Screen.ToString());  // opened once by the preload
             Assert.NotNull(PoolManager.Instance.GetObjectForType("fxPress_Good", true));  // instantiated by the preload
+            Assert.NotNull(LEDManager.Instance.transform.Find("EventAnimation-AttractMode"));
             Assert.Empty(UnityHost.LoggedExceptions);
+        }
+
+        [Fact]
+        public void DownloadScreen_WithNoDownloadNeeded_LoadsTheLauncherSceneThroughTheLoadingWindow()
+        {
+            Boot();
+            new GameObject("Launcher").AddComponent<DownloadScreen>();
+            UnityHost.RunFrame(0.02f);
+            Assert.NotNull(LoadingWindow.m_LoadingOperations);
+
+            WindowManager.Instance.AddWindow(WindowID.ID.LoadingWindow);
+            UnityHost.RunFrame(0.02f);
+            Assert.Null(LoadingWindow.m_LoadingOperations);
+            Assert.False(GooglePlayDownloaderManager.Instance.LoadNextLevel());
         }
 
         [Fact]
