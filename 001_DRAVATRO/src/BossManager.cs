@@ -211,9 +211,7 @@ public class BossManager : Singleton<BossManager>
                         ReflexHit(m_PlayersData[PlayerIndex].m_PlayerID);
                     break;
                 case BossState.ConfrontationAttack :
-                    // Passes a list index where SmashHit expects a player ID. GetPlayerData
-                    // matches on m_PlayerID.
-                    SmashHit(PlayerIndex);
+                    SmashHit(m_PlayersData[PlayerIndex].m_PlayerID);
                     break;
                 }
             }
@@ -719,6 +717,7 @@ public class BossManager : Singleton<BossManager>
     {
         ArcadeManager.Instance.OpenPlayerLight((PlayerID)GetPlayerData(i_ID).m_PlayerID, false);
         GetPlayerData(i_ID).m_ReflexTriggerActive = true;
+        Debug.Log("Boss: player " + (i_ID + 1) + ", press now");
     }
 
     public void ReflexHit(int i_Index)
@@ -806,6 +805,7 @@ public class BossManager : Singleton<BossManager>
         {
             ArcadeManager.Instance.OpenPlayerLight((PlayerID)m_PlayersData[PlayersDataIndex].m_PlayerID, true);
         }
+        Debug.Log("Boss: beat him, press as fast as you can");
     }
 
     private void OnConfrontationAttackUpdate()

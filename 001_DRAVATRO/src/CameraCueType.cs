@@ -6,4 +6,10 @@
 public enum CameraCueType
 {
     None,
+    CornerRT,
+    CornerLT,
+    Leap,
+    Land,
+    PreBoss,
+    Boss,
 }

@@ -87,6 +87,7 @@ public class Character : MonoBehaviour
     private bool m_TutorialPressed;
     private bool m_TutorialTooSoon;
     private bool m_TutorialFailed;
+    private bool m_TutorialRetried;
 
     // Planar move (lane change, move, roll), in seconds.
     private Vector2 m_MoveDelta;
@@ -401,6 +402,7 @@ public class Character : MonoBehaviour
     /// <summary>
     /// Every frame: resolves the obstacles left behind, then shows the ghosts of the obstacles
     /// within the difficulty's obstacle distance (ShowGhost does nothing for a ghost already shown).
+    /// The distance is a straight one: beyond a turn not yet taken, the track leaves the z axis.
     /// </summary>
     public void ShowNextGhosts()
     {
@@ -440,7 +442,7 @@ public class Character : MonoBehaviour
         for (int i = 0; i < m_Obstacles.Count; i++)
         {
             Obstacle l_Obstacle = m_Obstacles[i];
-            if (l_Obstacle.transform.position.z - l_TrackZ > l_ShowDistance)
+            if (Vector3.Distance(l_Obstacle.transform.position, GameplayManager.Instance.m_CharacterContainer.position) > l_ShowDistance)
             {
                 break;
             }
@@ -872,6 +874,7 @@ public class Character : MonoBehaviour
     {
         LevelManager.Instance.StartWorldRotation(-90.0f, LevelManager.eRotationType.PITCH);
         m_Animator.DoJumpToFreefallAnim();
+        PlayCameraCueAnimation();
         CameraController.Instance.PlayCamFX(LevelManager.ePlayMode.FREEFALL, true);
         CameraController.Instance.StartFOVLerp();
     }
@@ -880,6 +883,7 @@ public class Character : MonoBehaviour
     {
         LevelManager.Instance.StartWorldRotation(90.0f, LevelManager.eRotationType.PITCH);
         m_Animator.DoRollToHorizontalAnim();
+        PlayCameraCueAnimation();
         CameraController.Instance.PlayCamFX(LevelManager.ePlayMode.FREEFALL, false);
         CloseWings();
     }
@@ -888,12 +892,26 @@ public class Character : MonoBehaviour
     {
         LevelManager.Instance.StartWorldRotation(90.0f, LevelManager.eRotationType.YAW);
         m_Animator.DoLeftCornerAnim();
+        PlayCameraCueAnimation();
     }
 
     public void CallRotateToRight()
     {
         LevelManager.Instance.StartWorldRotation(-90.0f, LevelManager.eRotationType.YAW);
         m_Animator.DoRightCornerAnim();
+        PlayCameraCueAnimation();
+    }
+
+    /// <summary>
+    /// The camera cue reached before the turn holds its animation (corner, leap, land); the first
+    /// character to turn plays it, which anchors every living character until it ends.
+    /// </summary>
+    private static void PlayCameraCueAnimation()
+    {
+        if (!CameraController.Instance.IsAnimationPlaying)
+        {
+            CameraController.Instance.PlayAnimation();
+        }
     }
 
     /// <summary>
@@ -1226,6 +1244,7 @@ public class Character : MonoBehaviour
     public void StartCheckForTutorialInput()
     {
         m_TutorialCheckInput = true;
+        Debug.Log("Tutorial: player " + ((int)m_CharacterId + 1) + ", tap now");
     }
 
     /// <summary>
@@ -1263,7 +1282,7 @@ public class Character : MonoBehaviour
 
     /// <summary>
     /// Event at the end of the tutorial clip: a press in the window finishes the tutorial, anything
-    /// else fails it. Once every character is through and one failed, the retry popup opens.
+    /// else fails it (GameplayManager then opens the retry popup). The retry is the last try.
     /// </summary>
     public void CharacterTutoAnimEnded()
     {
@@ -1273,35 +1292,21 @@ public class Character : MonoBehaviour
             return;
         }
 
-        if (m_TutorialPressed)
-        {
-            m_TutorialDone = true;
-        }
-        else
-        {
-            m_TutorialFailed = true;
-        }
+        m_TutorialDone = m_TutorialPressed || m_TutorialRetried;
+        m_TutorialFailed = !m_TutorialDone;
+    }
 
-        bool l_AnyFailed = false;
-        foreach (Character l_Character in LevelManager.Instance.Characters)
-        {
-            if (!l_Character.m_TutorialDone && !l_Character.m_TutorialFailed)
-            {
-                return;
-            }
-
-            l_AnyFailed |= l_Character.m_TutorialFailed;
-        }
-
-        if (l_AnyFailed && WindowManager.Instance.GetWindow(WindowID.ID.TutorialPopup) == null)
-        {
-            WindowManager.Instance.AddWindow(WindowID.ID.TutorialPopup);
-            TutorialPopup l_Popup = WindowManager.Instance.GetWindow<TutorialPopup>();
-            if (l_Popup != null)
-            {
-                l_Popup.Setup(GameplayManager.Instance.Players.Count);
-            }
-        }
+    /// <summary>
+    /// After the rewind: the tutorial clip plays again for one more try.
+    /// </summary>
+    public void RetryTutorial()
+    {
+        m_TutorialRetried = true;
+        m_TutorialFailed = false;
+        m_TutorialPressed = false;
+        m_TutorialTooSoon = false;
+        m_TutorialCheckInput = false;
+        m_Animator.SetTrigger(TUTORIAL_TRIGGER);
     }
     #endregion
 

@@ -14,6 +14,8 @@ public class GameplayManager : DRAVATRO.Singleton<GameplayManager>
     public delegate void GameStartAction();
     public delegate void GameOverAction();
 
+    private const string REWIND_TRIGGER = "Rewind";
+
     /// <summary>
     /// Plain fields rather than events, because the states invoke them from outside.
     /// </summary>
@@ -122,6 +124,7 @@ public class GameplayManager : DRAVATRO.Singleton<GameplayManager>
         }
 
         m_CurrentState = i_NewState;
+        Debug.Log("GameplayManager: " + i_NewState.GetType().Name);
         i_NewState.OnEnter();
 
         // A state changed again from inside OnEnter has already been announced.
@@ -178,10 +181,12 @@ public class GameplayManager : DRAVATRO.Singleton<GameplayManager>
     #region Players
 
     /// <summary>
-    /// Builds the players of a paid game for the tutorial. The tutorial runs unpaused.
+    /// Builds the players of a paid game for the tutorial. The tutorial runs unpaused, under the
+    /// HUD that shows its pause, rewind and play icons and the accuracy of a press.
     /// </summary>
     public void ResetPlayers()
     {
+        WindowManager.Instance.AddWindow(WindowID.ID.HUDWindow);
         CreatePlayers(GetPlayingIds());
         Unpause();
     }
@@ -193,6 +198,7 @@ public class GameplayManager : DRAVATRO.Singleton<GameplayManager>
     public void Reset(bool i_Demo)
     {
         CreatePlayers(i_Demo ? GetDemoIds() : GetPlayingIds());
+        BossManager.Instance.Reset();
         LevelManager.Instance.Reset(i_Demo);
     }
 
@@ -320,7 +326,8 @@ public class GameplayManager : DRAVATRO.Singleton<GameplayManager>
 
     /// <summary>
     /// Forwards the tutorial presses, and once every character has either passed or failed,
-    /// pauses and asks the failed players to press (TutorialPopup calls EndTutorial).
+    /// pauses the tutorial (the HUD's pause icon) and asks the failed players to press: this is
+    /// the only opener of the retry popup, which calls EndTutorial once answered.
     /// </summary>
     private void UpdateTutorial()
     {
@@ -357,24 +364,17 @@ public class GameplayManager : DRAVATRO.Singleton<GameplayManager>
         }
     }
 
-    /// <summary>
-    /// A popup already up (opened by the character's clip event) is kept as it is.
-    /// </summary>
     private void OpenTutorialPopup()
     {
         m_TutorialPopupShown = true;
         Pause();
-
-        if (WindowManager.Instance.GetWindow(WindowID.ID.TutorialPopup) != null)
-        {
-            return;
-        }
+        SetupTutoImage(0);
 
         WindowManager.Instance.AddWindow(WindowID.ID.TutorialPopup);
         TutorialPopup l_Popup = WindowManager.Instance.GetWindow(WindowID.ID.TutorialPopup) as TutorialPopup;
         if (l_Popup == null)
         {
-            // Without the popup nobody could answer; the tutorial ends here.
+            // Without the popup nobody could answer; the retry starts at once.
             EndTutorial();
             return;
         }
@@ -383,27 +383,26 @@ public class GameplayManager : DRAVATRO.Singleton<GameplayManager>
     }
 
     /// <summary>
-    /// Called once every failed player has answered the popup: the tutorial is over for everyone
-    /// and TutorialState moves on to the intro.
+    /// Called once every failed player has answered the popup ("try again"): the tutorial rewinds
+    /// (LevelManager.TutorialReverse, the HUD's rewind icon) while still paused; the end of the
+    /// failed heroes' rewind clip (ReturnToReverseRun) plays it again.
     /// </summary>
     public void EndTutorial()
     {
         WindowManager.Instance.RemoveWindow(WindowID.ID.TutorialPopup);
 
-        for (int i = 0; i < m_Players.Count; i++)
+        if (m_IsRewinding)
         {
-            if (m_Players[i].Character != null)
-            {
-                m_Players[i].Character.m_TutorialDone = true;
-            }
+            return;
         }
 
-        Unpause();
+        SetupTutoImage(1);
+        LevelManager.Instance.TutorialReverse();
     }
 
     /// <summary>
-    /// Called by LevelManager.TutorialReverse: each call flips the characters' animators between
-    /// backwards and forwards, so two calls restore them.
+    /// Called by LevelManager.TutorialReverse: each call flips the failed characters' animators
+    /// between the rewind clip and the tutorial clip played again, so two calls restore them.
     /// </summary>
     public void ReversePlayersAnimator()
     {
@@ -411,28 +410,45 @@ public class GameplayManager : DRAVATRO.Singleton<GameplayManager>
 
         for (int i = 0; i < m_Players.Count; i++)
         {
-            if (m_Players[i].Character == null)
+            Character l_Character = m_Players[i].Character;
+            if (l_Character == null || !l_Character.IsTutoFailed)
             {
                 continue;
             }
 
-            Animator l_Animator = m_Players[i].Character.GetComponentInChildren<Animator>();
-            if (l_Animator != null)
+            if (m_IsRewinding)
             {
-                l_Animator.speed = m_IsRewinding ? -Mathf.Abs(l_Animator.speed) : Mathf.Abs(l_Animator.speed);
+                l_Character.m_Animator.SetTrigger(REWIND_TRIGGER);
+            }
+            else
+            {
+                l_Character.RetryTutorial();
             }
         }
     }
 
     /// <summary>
-    /// Animation event of the hero clip, reached while it plays backwards: the rewind ends, the
-    /// scroll and the animators run forwards again.
+    /// Animation event at the end of the hero's rewind clip: the scroll and the animators run
+    /// forwards again, and the tutorial plays (the HUD's play icon). The retry is the last try.
     /// </summary>
     public void ReturnToReverseRun()
     {
-        if (m_IsRewinding)
+        if (!m_IsRewinding)
         {
-            LevelManager.Instance.TutorialReverse();
+            return;
+        }
+
+        LevelManager.Instance.TutorialReverse();
+        SetupTutoImage(2);
+        Unpause();
+    }
+
+    private void SetupTutoImage(int i_State)
+    {
+        HUDWindow l_Hud = WindowManager.Instance.GetWindow<HUDWindow>();
+        if (l_Hud != null)
+        {
+            l_Hud.SetupTutoImage(i_State);
         }
     }
 

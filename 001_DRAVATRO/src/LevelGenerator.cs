@@ -54,6 +54,8 @@ public class LevelGenerator : Singleton<LevelGenerator> {
 		// A demo start also sets m_LevelTileIndex, so later tiles follow the chosen demo level.
 		LevelTile newLevelTile = i_Demo ? GetDemoLevelTile() : GetNextLevelTile();
 		newLevelTile.transform.parent = m_LevelTilesContainer;
+		// A pooled tile keeps the pose it had in the previous level: the first one starts at the origin.
+		newLevelTile.transform.Reset();
 		m_LevelTiles.Add( newLevelTile );
 		// Lanes are read from m_LevelTiles[0], so the starting tile must be added first.
 		m_Characters.ForEach( SetCharacterStartingLane );

@@ -4,10 +4,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// One view of the results screen (one or two players, win or lose). SetupDisplay settles the
-/// final score of each player who took part and shows it; ProcessScore records the game when the
-/// screen closes. Label arrays are indexed by the order of the players who took part, so a
-/// one-player view only needs entry 0.
+/// One view of the results screen (one or two players, win or lose). SetupDisplay settles and
+/// records the game of each player who took part and shows it. Label arrays are indexed by the
+/// order of the players who took part, so a one-player view only needs entry 0.
 /// </summary>
 public class ResultDisplay : MonoBehaviour
 {
@@ -23,6 +22,10 @@ public class ResultDisplay : MonoBehaviour
     /// Shown for a player who won the bonus.
     /// </summary>
     public GameObject[] m_JackpotObjects = new GameObject[0];
+    /// <summary>
+    /// The bonus tickets, under the jackpot object.
+    /// </summary>
+    public Text[] m_BonusLabels = new Text[0];
 
     /// <summary>
     /// Players who took part, in PlayerID order.
@@ -32,8 +35,9 @@ public class ResultDisplay : MonoBehaviour
     /// <summary>
     /// Runs once per game, after the view is activated and before the end-of-game tickets are
     /// paid: it works out each player's final score and tickets (ScoreInfos.m_EndGameTickets),
-    /// counts the games and bonuses in the operator statistics (saved right after by the results
-    /// window) and fills the labels.
+    /// adds the score to the history, checks the high scores, counts the games and bonuses in the
+    /// operator statistics, then moves the bonus target for the next game; the results window
+    /// saves all of it right after.
     /// </summary>
     public virtual void SetupDisplay()
     {
@@ -50,10 +54,11 @@ public class ResultDisplay : MonoBehaviour
 
         for (int i = 0; i < m_Players.Count; i++)
         {
-            Singleton<ScoreManager>.Instance.AjustFinalScore(m_Players[i]);
             Singleton<ScoreManager>.Instance.SetupFinalScore(m_Players[i]);
 
             ScoreManager.ScoreInfos l_Infos = Singleton<ScoreManager>.Instance.GetPlayerScoreInfos(m_Players[i]);
+            Singleton<ScoreManager>.Instance.AddScore(l_Infos.UnScaledScore);
+            Singleton<ScoreManager>.Instance.CheckForHighScore(m_Players[i]);
 
             Singleton<OperatorMenu>.Instance.AddGame();
             if (l_Infos.HasWonJackpot)
@@ -68,27 +73,20 @@ public class ResultDisplay : MonoBehaviour
             {
                 m_JackpotObjects[i].SetActive(l_Infos.HasWonJackpot);
             }
-        }
-    }
-
-    /// <summary>
-    /// Called once when the results screen closes: adds each score to the score history, checks
-    /// the high scores, then moves the bonus target for the next game.
-    /// </summary>
-    public virtual void ProcessScore()
-    {
-        for (int i = 0; i < m_Players.Count; i++)
-        {
-            ScoreManager.ScoreInfos l_Infos = Singleton<ScoreManager>.Instance.GetPlayerScoreInfos(m_Players[i]);
-
-            Singleton<ScoreManager>.Instance.AddScore(l_Infos.UnScaledScore);
-            Singleton<ScoreManager>.Instance.CheckForHighScore(m_Players[i]);
+            SetLabel(m_BonusLabels, i, l_Infos.m_BonusScore.ToString());
         }
 
         if (m_Players.Count > 0)
         {
             Singleton<ScoreManager>.Instance.AjustJackpotValue();
         }
+    }
+
+    /// <summary>
+    /// Called once when the results screen closes, after the save: the game is already recorded.
+    /// </summary>
+    public virtual void ProcessScore()
+    {
     }
 
     private static void SetLabel(Text[] i_Labels, int i_Index, string i_Text)
