@@ -498,11 +498,16 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
         KaboomManager.Instance.ClearOutput(i_Mask);
     }
 
+    /// <summary>
+    /// A player's button lit alone is the call to press it (a ghost in reach, a boss prompt), so it
+    /// is also logged: not every board has lamps.
+    /// </summary>
     public void OpenPlayerLight(PlayerID i_ID, bool i_Blink)
     {
         if ((int)i_ID < PlayerCount)
         {
             SetLight((int)i_ID, true, i_Blink);
+            Debug.Log("Player " + ((int)i_ID + 1) + ": press" + (i_Blink ? " repeatedly" : " now"));
         }
     }
 

@@ -717,7 +717,6 @@ public class BossManager : Singleton<BossManager>
     {
         ArcadeManager.Instance.OpenPlayerLight((PlayerID)GetPlayerData(i_ID).m_PlayerID, false);
         GetPlayerData(i_ID).m_ReflexTriggerActive = true;
-        Debug.Log("Boss: player " + (i_ID + 1) + ", press now");
     }
 
     public void ReflexHit(int i_Index)
@@ -805,7 +804,6 @@ public class BossManager : Singleton<BossManager>
         {
             ArcadeManager.Instance.OpenPlayerLight((PlayerID)m_PlayersData[PlayersDataIndex].m_PlayerID, true);
         }
-        Debug.Log("Boss: beat him, press as fast as you can");
     }
 
     private void OnConfrontationAttackUpdate()
