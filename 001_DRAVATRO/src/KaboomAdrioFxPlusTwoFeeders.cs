@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DRAVATRO;
 using UnityEngine;
 using KaboomAdrioFxPlusDllWrapper;
 using KaboomAdrioFxPlusFourFeedersDllWrapper;
@@ -11,15 +10,10 @@ using KaboomAdrioFxPlusFourFeedersDllWrapper;
 /// own, so it is driven through the two that exist: the Plus library for everything but the
 /// tickets, and the per-feeder calls of the four-feeder library for feeders 1 and 2. Neither offers
 /// a wheel spinner or a LED display, so those calls answer false.
-/// It is a plain class, not a scene object: KaboomManager starts it, updates it every frame and
-/// closes it when the application quits.
+/// Keypad, coins, feeders and the life cycle are KaboomAdrioFxPlusFeedersBoard's.
 /// </summary>
-public class KaboomAdrioFxPlusTwoFeeders
+public class KaboomAdrioFxPlusTwoFeeders : KaboomAdrioFxPlusFeedersBoard
 {
-    public delegate void OnKeyEvent(KaboomButton.Button aun16Button);
-    public delegate void OnCoinEvent(UInt16 aUn16CoinCount1, UInt16 aUn16CoinCount2, UInt16 aUn16CoinCount3, UInt16 aUn16CoinCount4);
-    public delegate void OnFeederErrorEvent();
-    public delegate void OnFeederEmptyEvent();
     public delegate void OnObjectEvent(UInt16 aun16SlotID, Boolean b_Success, Boolean b_Defective);
     public delegate void OnWheelSpinnerEvent(byte un8ResquestedTarget, byte un8RequestedPhase, byte un8Target, byte un8Phase);
 
@@ -35,19 +29,8 @@ public class KaboomAdrioFxPlusTwoFeeders
         }
     }
 
-    /// <summary>
-    /// This gates only the delivery of the empty and error notifications; they stay pending (and
-    /// hold back that feeder) until it is true.
-    /// </summary>
-    public bool SetFeederEvents { set { mb_OnFeederEvents = value; } }
-
-    private KaboomAdrioFxPlusTwoFeeders()
+    private KaboomAdrioFxPlusTwoFeeders() : base(FEEDER_COUNT)
     {
-        mb_Ready = false;
-        mb_OnFeederEvents = true;
-        m_ButtonMask = 48;
-        m_Feeder1 = new KaboomTicketFeeder(1);
-        m_Feeder2 = new KaboomTicketFeeder(2);
         m_KeyPressEventDelegate = new KaboomAdrioFxPlusDll.FuncKaboomKeyboardEvent(OnKeyboardEvent);
         m_CoinChangeEventDelegate = new KaboomAdrioFxPlusDll.FuncKaboomCoinEvent(OnCoinCountEvent);
         m_ObjectDetectedEventDelegate = new KaboomAdrioFxPlusDll.FuncKaboomObjectDetectedEvent(OnObjectDetectedEvent);
@@ -56,185 +39,72 @@ public class KaboomAdrioFxPlusTwoFeeders
 
     #region Life cycle
 
-    public void Start()
+    protected override bool InitLib(int i_SerialPort)
     {
-        KaboomAdrioFxPlusDll.KABOOM_DLL_ERROR l_eError = KaboomAdrioFxPlusDll.KABOOM_DLL_ERROR.NO_ERROR;
-        if (mb_Ready)
-        {
-            return;
-        }
+        return KaboomAdrioFxPlusDll.InitLib(i_SerialPort, m_KeyPressEventDelegate,
+                                                          m_CoinChangeEventDelegate,
+                                                          m_ObjectDetectedEventDelegate,
+                                                          m_ObjectNotDetectedEventDelegate) == KaboomAdrioFxPlusDll.KABOOM_DLL_ERROR.NO_ERROR;
+    }
 
-        mi_SerialPort = (Application.platform == RuntimePlatform.LinuxPlayer) ? -1 : SERIAL_PORT_MIN;
-        do
-        {
-            // The pre-increment makes the first port tried one above the start value (0 on Linux,
-            // 3 elsewhere); the loop stops at the first port that opens.
-            l_eError = KaboomAdrioFxPlusDll.InitLib(++mi_SerialPort, m_KeyPressEventDelegate,
-                                                                     m_CoinChangeEventDelegate,
-                                                                     m_ObjectDetectedEventDelegate,
-                                                                     m_ObjectNotDetectedEventDelegate);
-        } while ((mi_SerialPort != SERIAL_PORT_MAX) && (l_eError != KaboomAdrioFxPlusDll.KABOOM_DLL_ERROR.NO_ERROR));
-
-        if (l_eError != KaboomAdrioFxPlusDll.KABOOM_DLL_ERROR.NO_ERROR)
-        {
-            return;
-        }
-
+    protected override bool OpenBoard(int i_SerialPort)
+    {
         // The feeders answer on the same port. Keypad and coins come from the Plus library, so the
         // four-feeder library gets no callbacks and no events are enabled on it.
-        if ((KaboomAdrioFxPlusFourFeedersDll.InitLib(mi_SerialPort, null, null, null, null) != KaboomAdrioFxPlusFourFeedersDll.KABOOM_DLL_ERROR.NO_ERROR))
+        if ((KaboomAdrioFxPlusFourFeedersDll.InitLib(i_SerialPort, null, null, null, null) != KaboomAdrioFxPlusFourFeedersDll.KABOOM_DLL_ERROR.NO_ERROR))
         {
             KaboomAdrioFxPlusDll.CloseLib();
-            return;
+            return false;
         }
 
         if (ResetCoins() == false)
         {
             KaboomAdrioFxPlusFourFeedersDll.CloseLib();
             KaboomAdrioFxPlusDll.CloseLib();
-            return;
+            return false;
         }
-
-        mb_Ready = true;
-        m_Feeder1.m_Ready = true;
-        m_Feeder2.m_Ready = true;
-        m_Feeder1.ResetTicketFeeder(true);
-        m_Feeder2.ResetTicketFeeder(true);
+        return true;
     }
 
-    public void Update()
+    protected override void CloseBoard()
     {
-        if (mb_Ready == false)
-        {
-            return;
-        }
+        KaboomAdrioFxPlusDll.ClearOutput(65440);
+        CloseFeeders();
+        KaboomAdrioFxPlusDll.CloseLib();
+    }
 
-        // The library may call back from its own thread, so the queues are taken under the lock.
-        // A queue is emptied only once someone listens, as on the Plus board.
-        lock (m_EventLock)
+    protected override void TakeBoardEvents()
+    {
+        // Any object event ends the prize wait, even with no listener registered.
+        if (m_ObjectEvents.Count != 0)
         {
-            if ((m_OnKeyEvent != null) && (m_ButtonEvents.Count != 0))
+            mb_WaitForPrize = false;
+            if (m_OnObjectEvent != null)
             {
-                m_PendingButtons.AddRange(m_ButtonEvents);
-                m_ButtonEvents.Clear();
-            }
-            if ((m_OnCoinEvent != null) && (m_CoinEvents.Count != 0))
-            {
-                m_PendingCoins.AddRange(m_CoinEvents);
-                m_CoinEvents.Clear();
-            }
-            // Any object event ends the prize wait, even with no listener registered.
-            if (m_ObjectEvents.Count != 0)
-            {
-                mb_WaitForPrize = false;
-                if (m_OnObjectEvent != null)
-                {
-                    m_PendingObjects.AddRange(m_ObjectEvents);
-                    m_ObjectEvents.Clear();
-                }
+                m_PendingObjects.AddRange(m_ObjectEvents);
+                m_ObjectEvents.Clear();
             }
         }
-        for (int i = 0; i < m_PendingButtons.Count; ++i)
-        {
-            m_OnKeyEvent(m_PendingButtons[i]);
-        }
-        m_PendingButtons.Clear();
-        for (int i = 0; i < m_PendingCoins.Count; ++i)
-        {
-            m_OnCoinEvent(m_PendingCoins[i].Coins1, m_PendingCoins[i].Coins2, 0, 0);
-        }
-        m_PendingCoins.Clear();
+    }
+
+    protected override void SendBoardEvents()
+    {
         for (int i = 0; i < m_PendingObjects.Count; ++i)
         {
             m_OnObjectEvent(m_PendingObjects[i].SlotID, m_PendingObjects[i].b_Success, m_PendingObjects[i].b_Defective);
         }
         m_PendingObjects.Clear();
+    }
 
-        if (mb_ResetCoins)
-        {
-            ResetCoins();
-        }
-
+    protected override void UpdateOutputs()
+    {
         UpdatePrize();
         UpdateCounters();
-
-        UInt16 l_TicketValue = GetTicketValue();
-        m_Feeder1.Update(Time.deltaTime, l_TicketValue);
-        m_Feeder2.Update(Time.deltaTime, l_TicketValue);
-
-        // One notification per feeder and frame, empty before error.
-        if (mb_OnFeederEvents)
-        {
-            SendFeederEvent(m_Feeder1);
-            SendFeederEvent(m_Feeder2);
-        }
-    }
-
-    public void OnApplicationQuit()
-    {
-        CloseLib();
-    }
-
-    private void CloseLib()
-    {
-        // Only a board that was opened is touched; the second call does nothing.
-        if (mb_Ready)
-        {
-            KaboomAdrioFxPlusDll.ClearOutput(65440);
-            KaboomAdrioFxPlusFourFeedersDll.AdrioRstTicketFeederCntTy l_Feeders = new KaboomAdrioFxPlusFourFeedersDll.AdrioRstTicketFeederCntTy();
-            l_Feeders.un16AllFeeder = BOTH_FEEDERS;
-            KaboomAdrioFxPlusFourFeedersDll.ResetTicketFeederAdrio5(l_Feeders);
-            KaboomAdrioFxPlusFourFeedersDll.CloseLib();
-            KaboomAdrioFxPlusDll.CloseLib();
-            mb_Ready = false;
-            m_Feeder1.m_Ready = false;
-            m_Feeder2.m_Ready = false;
-        }
     }
 
     #endregion
 
     #region Callbacks registration
-
-    public void RegisterOnKeyboardEventCallback(OnKeyEvent ao_Event)
-    {
-        m_OnKeyEvent += ao_Event;
-    }
-
-    public void UnregisterOnKeyboardEventCallback(OnKeyEvent ao_Event)
-    {
-        m_OnKeyEvent -= ao_Event;
-    }
-
-    public void RegisterOnCoinEventCallback(OnCoinEvent ao_Event)
-    {
-        m_OnCoinEvent += ao_Event;
-    }
-
-    public void UnregisterOnCoinEventCallback(OnCoinEvent ao_Event)
-    {
-        m_OnCoinEvent -= ao_Event;
-    }
-
-    public void RegisterOnFeederErrorEventCallback(OnFeederErrorEvent ao_Event)
-    {
-        m_OnFeederErrorEvent += ao_Event;
-    }
-
-    public void UnregisterOnFeederErrorEventCallback(OnFeederErrorEvent ao_Event)
-    {
-        m_OnFeederErrorEvent -= ao_Event;
-    }
-
-    public void RegisterOnFeederEmptyEventCallback(OnFeederEmptyEvent ao_Event)
-    {
-        m_OnFeederEmptyEvent += ao_Event;
-    }
-
-    public void UnregisterOnFeederEmptyEventCallback(OnFeederEmptyEvent ao_Event)
-    {
-        m_OnFeederEmptyEvent -= ao_Event;
-    }
 
     public void RegisterOnObjectEventCallback(OnObjectEvent ao_Event)
     {
@@ -264,48 +134,19 @@ public class KaboomAdrioFxPlusTwoFeeders
     #region Board callbacks
 
     /// <summary>
-    /// The Plus keypad state: operator 0x1, down 0x2, up 0x4, select 0x8. XOR with the previous
-    /// state gives the bits that changed; a changed bit now set is a press, now clear a release.
+    /// The Plus keypad state: operator 0x1, down 0x2, up 0x4, select 0x8.
     /// </summary>
     private void OnKeyboardEvent(UInt16 aun16Button)
     {
-        lock (m_EventLock)
-        {
-            Int32 l_iBtnChange = aun16Button ^ m_ButtonMask;
-            AddButtonEvent(l_iBtnChange, aun16Button, BUTTON_OPERATOR, KaboomButton.Button.BUTTON_OPERATOR_PRESS, KaboomButton.Button.BUTTON_OPERATOR_RELEASE);
-            AddButtonEvent(l_iBtnChange, aun16Button, BUTTON_DOWN, KaboomButton.Button.BUTTON_DOWN_PRESS, KaboomButton.Button.BUTTON_DOWN_RELEASE);
-            AddButtonEvent(l_iBtnChange, aun16Button, BUTTON_UP, KaboomButton.Button.BUTTON_UP_PRESS, KaboomButton.Button.BUTTON_UP_RELEASE);
-            AddButtonEvent(l_iBtnChange, aun16Button, BUTTON_SELECT, KaboomButton.Button.BUTTON_SELECT_PRESS, KaboomButton.Button.BUTTON_SELECT_RELEASE);
-            m_ButtonMask = aun16Button;
-        }
-    }
-
-    private void AddButtonEvent(Int32 i_Change, Int32 i_State, Int32 i_Bit, KaboomButton.Button i_Press, KaboomButton.Button i_Release)
-    {
-        if ((i_Change & i_Bit) != 0)
-        {
-            m_ButtonEvents.Add(((i_State & i_Bit) != 0) ? i_Press : i_Release);
-        }
+        SetKeypadState((aun16Button & BUTTON_OPERATOR) != 0, (aun16Button & BUTTON_DOWN) != 0, (aun16Button & BUTTON_UP) != 0, (aun16Button & BUTTON_SELECT) != 0);
     }
 
     /// <summary>
-    /// Absolute counters of the two coin inputs; the change since the last event is queued.
-    /// Counts above 32000 get the counters reset from Update.
+    /// Absolute counters of the two coin inputs.
     /// </summary>
     private void OnCoinCountEvent(UInt16 aUn16CoinCount1, UInt16 aUn16CoinCount2)
     {
-        lock (m_EventLock)
-        {
-            UInt16 l_Diff1 = (UInt16)(aUn16CoinCount1 - m_PreviousCoins1);
-            UInt16 l_Diff2 = (UInt16)(aUn16CoinCount2 - m_PreviousCoins2);
-            m_PreviousCoins1 = aUn16CoinCount1;
-            m_PreviousCoins2 = aUn16CoinCount2;
-            if ((l_Diff1 != 0) || (l_Diff2 != 0))
-            {
-                m_CoinEvents.Add(new CoinCountEvent(l_Diff1, l_Diff2));
-            }
-            mb_ResetCoins |= (aUn16CoinCount1 > 32000) || (aUn16CoinCount2 > 32000);
-        }
+        SetCoinCounts(new UInt16[] { aUn16CoinCount1, aUn16CoinCount2 });
     }
 
     private void OnObjectDetectedEvent(UInt16 un16Output, UInt16 un16PulseCnt)
@@ -327,45 +168,16 @@ public class KaboomAdrioFxPlusTwoFeeders
         }
     }
 
-    private bool ResetCoins()
+    protected override bool ResetCoinCounters()
     {
         UInt16 lUn16CoinCount1 = 0;
         UInt16 lUn16CoinCount2 = 0;
-        lock (m_EventLock)
-        {
-            mb_ResetCoins = false;
-            m_PreviousCoins1 = 0;
-            m_PreviousCoins2 = 0;
-        }
         return KaboomAdrioFxPlusDll.ResetCoinCount(ref lUn16CoinCount1, ref lUn16CoinCount2) == KaboomAdrioFxPlusDll.KABOOM_DLL_ERROR.NO_ERROR;
     }
 
     #endregion
 
     #region Feeders
-
-    public bool IsTicketFeederBusy()
-    {
-        return m_Feeder1.IsBusy || m_Feeder2.IsBusy;
-    }
-
-    /// <summary>
-    /// True when either feeder is empty or faulted. Both are asked, so both states are fresh
-    /// afterwards.
-    /// </summary>
-    public bool IsTicketFeederEmpty()
-    {
-        bool lb_Empty1 = m_Feeder1.IsTicketFeederEmpty();
-        bool lb_Empty2 = m_Feeder2.IsTicketFeederEmpty();
-        return lb_Empty1 || lb_Empty2;
-    }
-
-    public bool ResetTicketFeeder(bool ab_FullReset = true)
-    {
-        bool lb_Ok1 = m_Feeder1.ResetTicketFeeder(ab_FullReset);
-        bool lb_Ok2 = m_Feeder2.ResetTicketFeeder(ab_FullReset);
-        return lb_Ok1 && lb_Ok2;
-    }
 
     /// <summary>
     /// Queues i_ticket1 units on feeder 1 and i_ticket2 on feeder 2. False when the board is not
@@ -379,56 +191,23 @@ public class KaboomAdrioFxPlusTwoFeeders
             return false;
         }
         UInt16 l_TicketValue = GetTicketValue();
-        bool lb_Ok1 = m_Feeder1.GiveTickets(i_ticket1, b_finalize, l_TicketValue);
-        bool lb_Ok2 = m_Feeder2.GiveTickets(i_ticket2, b_finalize, l_TicketValue);
+        bool lb_Ok1 = m_Feeders[0].GiveTickets(i_ticket1, b_finalize, l_TicketValue);
+        bool lb_Ok2 = m_Feeders[1].GiveTickets(i_ticket2, b_finalize, l_TicketValue);
         return (lb_Ok1 || (i_ticket1 == 0)) && (lb_Ok2 || (i_ticket2 == 0));
     }
 
     public void GetTicketsOwed(ref UInt16 i_ticket1, ref UInt16 i_ticket2)
     {
         UInt16 l_TicketValue = GetTicketValue();
-        m_Feeder1.GetTicketsOwed(ref i_ticket1, l_TicketValue);
-        m_Feeder2.GetTicketsOwed(ref i_ticket2, l_TicketValue);
+        m_Feeders[0].GetTicketsOwed(ref i_ticket1, l_TicketValue);
+        m_Feeders[1].GetTicketsOwed(ref i_ticket2, l_TicketValue);
     }
 
     public void GetCurrentTicketsOwed(ref UInt16 i_ticket1, ref UInt16 i_ticket2)
     {
         UInt16 l_TicketValue = GetTicketValue();
-        m_Feeder1.GetCurrentTicketsOwed(ref i_ticket1, l_TicketValue);
-        m_Feeder2.GetCurrentTicketsOwed(ref i_ticket2, l_TicketValue);
-    }
-
-    private void SendFeederEvent(KaboomTicketFeeder i_Feeder)
-    {
-        if (i_Feeder.TakeEmptyEvent())
-        {
-            if (m_OnFeederEmptyEvent != null)
-            {
-                m_OnFeederEmptyEvent();
-            }
-        }
-        else if (i_Feeder.TakeErrorEvent())
-        {
-            if (m_OnFeederErrorEvent != null)
-            {
-                m_OnFeederErrorEvent();
-            }
-        }
-    }
-
-    private UInt16 GetTicketValue()
-    {
-        // Clamped to TICKET_1..TICKET_2, so the divisions by it never use zero.
-        UInt16 l_ticketValue = (UInt16)Singleton<OperatorMenu>.Instance.TicketValue;
-        if (l_ticketValue < (UInt16)OperatorMenu.EOptionState.TICKET_1)
-        {
-            l_ticketValue = (UInt16)OperatorMenu.EOptionState.TICKET_1;
-        }
-        else if (l_ticketValue > (UInt16)OperatorMenu.EOptionState.TICKET_2)
-        {
-            l_ticketValue = (UInt16)OperatorMenu.EOptionState.TICKET_2;
-        }
-        return l_ticketValue;
+        m_Feeders[0].GetCurrentTicketsOwed(ref i_ticket1, l_TicketValue);
+        m_Feeders[1].GetCurrentTicketsOwed(ref i_ticket2, l_TicketValue);
     }
 
     #endregion
@@ -538,9 +317,7 @@ public class KaboomAdrioFxPlusTwoFeeders
 
     private static KaboomAdrioFxPlusTwoFeeders ms_Instance;
 
-    private const int SERIAL_PORT_MIN = 2;
-    private const int SERIAL_PORT_MAX = 19;
-    private const UInt16 BOTH_FEEDERS = 0x0003;
+    private const int FEEDER_COUNT = 2;
     private const float PRIZE_TIMEOUT = 30f;
     private const float COUNTER_PULSE_TIME = 1f;
 
@@ -549,18 +326,8 @@ public class KaboomAdrioFxPlusTwoFeeders
     private const Int32 BUTTON_UP = 0x4;
     private const Int32 BUTTON_SELECT = 0x8;
 
-    private int mi_SerialPort;
-    private Boolean mb_Ready;
-    private Boolean mb_OnFeederEvents;
-
-    private KaboomTicketFeeder m_Feeder1;
-    private KaboomTicketFeeder m_Feeder2;
     private List<CounterPulse> m_CounterPulses = new List<CounterPulse>();
 
-    private event OnKeyEvent m_OnKeyEvent;
-    private event OnCoinEvent m_OnCoinEvent;
-    private event OnFeederErrorEvent m_OnFeederErrorEvent;
-    private event OnFeederEmptyEvent m_OnFeederEmptyEvent;
     private event OnObjectEvent m_OnObjectEvent;
     private event OnWheelSpinnerEvent m_OnWheelSpinnerEvent;
 
@@ -574,30 +341,10 @@ public class KaboomAdrioFxPlusTwoFeeders
     private KaboomAdrioFxPlusDll.FuncKaboomObjectNotDetectedEvent m_ObjectNotDetectedEventDelegate;
 
     // Filled by the board callbacks, emptied by Update; guarded by m_EventLock.
-    private readonly object m_EventLock = new object();
-    private Int32 m_ButtonMask;
-    private UInt16 m_PreviousCoins1;
-    private UInt16 m_PreviousCoins2;
-    private Boolean mb_ResetCoins;
     private Boolean mb_WaitForPrize;
     private float m_PrizeTime;
-    private List<KaboomButton.Button> m_ButtonEvents = new List<KaboomButton.Button>();
-    private List<CoinCountEvent> m_CoinEvents = new List<CoinCountEvent>();
     private List<ObjectEvent> m_ObjectEvents = new List<ObjectEvent>();
-    private List<KaboomButton.Button> m_PendingButtons = new List<KaboomButton.Button>();
-    private List<CoinCountEvent> m_PendingCoins = new List<CoinCountEvent>();
     private List<ObjectEvent> m_PendingObjects = new List<ObjectEvent>();
-
-    private class CoinCountEvent
-    {
-        public UInt16 Coins1;
-        public UInt16 Coins2;
-        public CoinCountEvent(UInt16 c1, UInt16 c2)
-        {
-            Coins1 = c1;
-            Coins2 = c2;
-        }
-    }
 
     private class ObjectEvent
     {

@@ -40,41 +40,6 @@ KABOOM_EXPORT kaboom_error GetCurrentCoinCount(uint16_t *pun16CoinCounter1, uint
     return KABOOM_NO_ERROR;
 }
 
-KABOOM_EXPORT kaboom_error ResetCoinCount(uint16_t *pun16CoinCounter1, uint16_t *pun16CoinCounter2)
-{
-    KB_REQUIRE_OPEN();
-    kb_reset_coin_count(0);
-    kb_reset_coin_count(1);
-    *pun16CoinCounter1 = kb_coin_count(0);
-    *pun16CoinCounter2 = kb_coin_count(1);
-    return KABOOM_NO_ERROR;
-}
-
-KABOOM_EXPORT kaboom_error GetTicketFeederTicketToFeedCount(uint16_t *pun16TicketToFeedCount)
-{
-    KB_REQUIRE_OPEN();
-    *pun16TicketToFeedCount = kb_feeder_target(0);
-    return KABOOM_NO_ERROR;
-}
-
-KABOOM_EXPORT kaboom_error SetTicketFeederTicketToFeedCount(uint16_t un16TicketToFeedCount)
-{
-    KB_REQUIRE_OPEN();
-    kb_feeder_set_target(0, un16TicketToFeedCount);
-    return KABOOM_NO_ERROR;
-}
-
-KABOOM_EXPORT kaboom_error GetTicketFeederCount(uint16_t *pun16FeederCount, uint16_t *pun16IsEmpty)
-{
-    KB_REQUIRE_OPEN();
-    *pun16FeederCount = kb_feeder_counter(0);
-    *pun16IsEmpty = (uint16_t)kb_feeder_empty(0);
-    return KABOOM_NO_ERROR;
-}
-
-KABOOM_EXPORT kaboom_error ResetTicketFeeder(void)
-{
-    KB_REQUIRE_OPEN();
-    kb_feeder_reset(0);
-    return KABOOM_NO_ERROR;
-}
+/* ResetCoinCount, Get/SetTicketFeederTicketToFeedCount, GetTicketFeederCount and ResetTicketFeeder,
+ * the same as KaboomAdrioFxPlus's (kaboom_board.h). */
+KB_ONE_FEEDER_EXPORTS

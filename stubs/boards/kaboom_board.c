@@ -309,3 +309,42 @@ void kb_bank_clear(enum kb_bank i_Bank, uint16_t i_Mask)
     kb.banks[i_Bank] &= (uint16_t)~i_Mask;
     kb_log("%s cleared 0x%04X, now 0x%04X", kb_bank_names[i_Bank], i_Mask, kb.banks[i_Bank]);
 }
+
+kaboom_error kb_one_feeder_reset_coin_count(uint16_t *o_CoinCount1, uint16_t *o_CoinCount2)
+{
+    KB_REQUIRE_OPEN();
+    kb_reset_coin_count(0);
+    kb_reset_coin_count(1);
+    *o_CoinCount1 = kb_coin_count(0);
+    *o_CoinCount2 = kb_coin_count(1);
+    return KABOOM_NO_ERROR;
+}
+
+kaboom_error kb_one_feeder_get_target(uint16_t *o_Target)
+{
+    KB_REQUIRE_OPEN();
+    *o_Target = kb_feeder_target(0);
+    return KABOOM_NO_ERROR;
+}
+
+kaboom_error kb_one_feeder_set_target(uint16_t i_Target)
+{
+    KB_REQUIRE_OPEN();
+    kb_feeder_set_target(0, i_Target);
+    return KABOOM_NO_ERROR;
+}
+
+kaboom_error kb_one_feeder_get_count(uint16_t *o_Counter, uint16_t *o_IsEmpty)
+{
+    KB_REQUIRE_OPEN();
+    *o_Counter = kb_feeder_counter(0);
+    *o_IsEmpty = (uint16_t)kb_feeder_empty(0);
+    return KABOOM_NO_ERROR;
+}
+
+kaboom_error kb_one_feeder_reset(void)
+{
+    KB_REQUIRE_OPEN();
+    kb_feeder_reset(0);
+    return KABOOM_NO_ERROR;
+}

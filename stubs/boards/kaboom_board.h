@@ -55,4 +55,36 @@ enum kb_bank { KB_OUTPUTS, KB_EXTENDED_OUTPUTS, KB_PLAYER_LIGHTS, KB_BANK_COUNT 
 void kb_bank_set(enum kb_bank i_Bank, uint16_t i_Mask);
 void kb_bank_clear(enum kb_bank i_Bank, uint16_t i_Mask);
 
+/* The coin and feeder calls of the one-feeder boards (KaboomAdrioFx, KaboomAdrioFxPlus): two coin
+ * inputs and feeder 0. Both libraries export them under the same names, see KB_ONE_FEEDER_EXPORTS. */
+kaboom_error kb_one_feeder_reset_coin_count(uint16_t *o_CoinCount1, uint16_t *o_CoinCount2);
+kaboom_error kb_one_feeder_get_target(uint16_t *o_Target);
+kaboom_error kb_one_feeder_set_target(uint16_t i_Target);
+kaboom_error kb_one_feeder_get_count(uint16_t *o_Counter, uint16_t *o_IsEmpty);
+kaboom_error kb_one_feeder_reset(void);
+
+/* Defines, in the entry file of a one-feeder library, the exported calls it shares with the other
+ * one, with the names and arguments the C# wrappers import. */
+#define KB_ONE_FEEDER_EXPORTS \
+    KABOOM_EXPORT kaboom_error ResetCoinCount(uint16_t *pun16CoinCounter1, uint16_t *pun16CoinCounter2) \
+    { \
+        return kb_one_feeder_reset_coin_count(pun16CoinCounter1, pun16CoinCounter2); \
+    } \
+    KABOOM_EXPORT kaboom_error GetTicketFeederTicketToFeedCount(uint16_t *pun16TicketToFeedCount) \
+    { \
+        return kb_one_feeder_get_target(pun16TicketToFeedCount); \
+    } \
+    KABOOM_EXPORT kaboom_error SetTicketFeederTicketToFeedCount(uint16_t un16TicketToFeedCount) \
+    { \
+        return kb_one_feeder_set_target(un16TicketToFeedCount); \
+    } \
+    KABOOM_EXPORT kaboom_error GetTicketFeederCount(uint16_t *pun16FeederCount, uint16_t *pun16IsEmpty) \
+    { \
+        return kb_one_feeder_get_count(pun16FeederCount, pun16IsEmpty); \
+    } \
+    KABOOM_EXPORT kaboom_error ResetTicketFeeder(void) \
+    { \
+        return kb_one_feeder_reset(); \
+    }
+
 #endif
