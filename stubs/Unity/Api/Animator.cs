@@ -128,11 +128,8 @@ namespace UnityEngine
 
         public void ResetTrigger(string name) => m_Triggers.Remove(name);
         public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float l_Value) ? l_Value : 0f;
         public void SetInteger(string name, int value) => m_Ints[name] = value;
-        public int GetInteger(string name) => m_Ints.TryGetValue(name, out int l_Value) ? l_Value : 0;
         public void SetBool(string name, bool value) => m_Bools[name] = value;
-        public bool GetBool(string name) => m_Bools.TryGetValue(name, out bool l_Value) && l_Value;
 
         public int GetLayerIndex(string layerName)
         {
@@ -145,11 +142,6 @@ namespace UnityEngine
             {
                 m_Weights[layerIndex] = weight;
             }
-        }
-
-        public float GetLayerWeight(int layerIndex)
-        {
-            return m_Weights.TryGetValue(layerIndex, out float l_Weight) ? l_Weight : (layerIndex == 0 ? 1f : 0f);
         }
 
         /// <summary>Enters the state at once; the name is "State" or "Layer.State"; layer -1 = any layer.</summary>

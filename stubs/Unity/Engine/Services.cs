@@ -176,7 +176,7 @@ namespace UnityEngine
 
         public static bool isEditor => false;
 
-        public static NetworkReachability internetReachability => UnityHost.InternetReachability;
+        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
 
         /// <summary>Only asks: the host sees UnityHost.QuitRequested and ends the run (UnityHost.Quit).</summary>
         public static void Quit()

@@ -32,9 +32,6 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; set; }
 
-        /// <summary>Answer of Application.internetReachability.</summary>
-        public static NetworkReachability InternetReachability { get; set; } = NetworkReachability.NotReachable;
-
         /// <summary>Every exception logged (Debug.LogException and exceptions thrown by scripts the loop called), for tests.</summary>
         public static List<Exception> LoggedExceptions { get; } = new List<Exception>();
 
