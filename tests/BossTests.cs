@@ -9,30 +9,10 @@ namespace DRAVATRO.Tests
     {
         const float FRAME = 1f / 60f;
 
-        // The board stand-in reads its feed rate with getenv when it opens (see CabinetTests): the game runs faster
-        // than real time here, so a ticket target is paid out at the next look.
-        [DllImport("libc.so.6", EntryPoint = "setenv")]
-        static extern int SetEnv(string i_Name, string i_Value, int i_Overwrite);
-        [DllImport("libc.so.6", EntryPoint = "unsetenv")]
-        static extern int UnsetEnv(string i_Name);
-
+        // The game runs faster than real time here, so the board stand-in pays a ticket target out at the next look.
         public BossTests()
         {
-            SetEnv("KABOOM_TICKET_MS", "0", 1);
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            string l_Saved = System.Environment.GetEnvironmentVariable("KABOOM_TICKET_MS");
-            if (l_Saved == null)
-            {
-                UnsetEnv("KABOOM_TICKET_MS");
-            }
-            else
-            {
-                SetEnv("KABOOM_TICKET_MS", l_Saved, 1);
-            }
+            SetBoardEnv("KABOOM_TICKET_MS", "0");
         }
 
         static ScoreManager.ScoreInfos Score(PlayerID i_ID) => ScoreManager.Instance.GetPlayerScoreInfos(i_ID);

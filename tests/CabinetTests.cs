@@ -15,13 +15,6 @@ namespace DRAVATRO.Tests
 {
     public class CabinetTests : GameScene
     {
-        // The board stand-ins read their settings with getenv when the library opens; .NET keeps its own copy of the
-        // environment, so they are set in the process's.
-        [DllImport("libc.so.6", EntryPoint = "setenv")]
-        static extern int SetEnv(string i_Name, string i_Value, int i_Overwrite);
-        [DllImport("libc.so.6", EntryPoint = "unsetenv")]
-        static extern int UnsetEnv(string i_Name);
-
         // The four-feeder library's feeder counters (its wrapper is internal to the game).
         [StructLayout(LayoutKind.Sequential)]
         struct FeededTickets
@@ -31,17 +24,9 @@ namespace DRAVATRO.Tests
         [DllImport("KaboomAdrioFxPlusFourFeeders", EntryPoint = "GetTicketFeederCountAdrio5")]
         static extern byte GetFourFeedersCount(ref FeededTickets o_Fed);
 
-        static readonly string[] ENV = { "KABOOM_TICKET_STOCK", "KABOOM_TICKET_MS", "KABOOM_TICKET_REFILL_MS" };
-
-        readonly Dictionary<string, string> m_SavedEnv = new Dictionary<string, string>();
-
         public CabinetTests()
         {
             DRAVATROInputManager.INPUTS_LOCKED = false;
-            foreach (string l_Name in ENV)
-            {
-                m_SavedEnv[l_Name] = System.Environment.GetEnvironmentVariable(l_Name);
-            }
             SetBoardEnv("KABOOM_TICKET_MS", "0"); // a target is paid out at the next look: no waiting in real time
         }
 
@@ -50,23 +35,6 @@ namespace DRAVATRO.Tests
             // Power off, so that the boards close their libraries.
             UnityHost.Quit();
             base.Dispose();
-            foreach (KeyValuePair<string, string> l_Saved in m_SavedEnv)
-            {
-                SetBoardEnv(l_Saved.Key, l_Saved.Value);
-            }
-        }
-
-        static void SetBoardEnv(string i_Name, string i_Value)
-        {
-            System.Environment.SetEnvironmentVariable(i_Name, i_Value);
-            if (i_Value == null)
-            {
-                UnsetEnv(i_Name);
-            }
-            else
-            {
-                SetEnv(i_Name, i_Value, 1);
-            }
         }
 
         /// <summary>
