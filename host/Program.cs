@@ -39,10 +39,25 @@ public static class Program
 
     const float FRAME_TIME = 1f / 60f;
 
-    static int Main()
+    static int Main(string[] i_Args)
     {
-        CreateScene();
+        // With arguments, the named prefabs of 001_DRAVATRO/Resources/ instead of the game's scene, e.g. the LED test
+        // tool: dotnet run --project host -- TestLEDLights
+        if (i_Args.Length > 0)
+        {
+            CreateObjects("", i_Args);
+        }
+        else
+        {
+            CreateScene();
+        }
 
+        // Ctrl+C closes the application as closing its window would: OnApplicationQuit and OnDestroy run.
+        Console.CancelKeyPress += (i_Sender, i_Event) =>
+        {
+            i_Event.Cancel = true;
+            UnityHost.QuitRequested = true;
+        };
         var l_Keys = new BlockingCollection<KeyCode>();
         var l_Reader = new Thread(() => ReadKeys(l_Keys)) { IsBackground = true };
         l_Reader.Start();
@@ -71,11 +86,19 @@ public static class Program
     /// </summary>
     public static void CreateScene()
     {
+        CreateObjects("Managers/", MANAGERS);
+    }
+
+    /// <summary>
+    /// One object per prefab, instantiated from 001_DRAVATRO/Resources/&lt;i_Folder&gt;&lt;name&gt;.
+    /// </summary>
+    public static void CreateObjects(string i_Folder, string[] i_Names)
+    {
         // The game's scripts, found by name as Unity finds a scene's components.
         System.Reflection.Assembly.Load("DRAVATRO");
-        foreach (string l_Name in MANAGERS)
+        foreach (string l_Name in i_Names)
         {
-            UnityEngine.Object.Instantiate(Resources.Load("Managers/" + l_Name)).name = l_Name;
+            UnityEngine.Object.Instantiate(Resources.Load(i_Folder + l_Name)).name = l_Name;
         }
     }
 

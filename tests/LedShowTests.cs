@@ -1,7 +1,6 @@
 // LEDManager's shows: event assets → handler → channels → key frames queued for the LED controller.
 using System.Linq;
 using System.Reflection;
-using LedControllerLib;
 using UnityEngine;
 using Xunit;
 
@@ -57,10 +56,10 @@ namespace DRAVATRO.Tests
         public void KeyFramesReachTheBoardOnTheirChannels_AndTurnOffCoversAllFourChannels()
         {
             using var l_Board = new LedBoardProcess();
+            System.Environment.SetEnvironmentVariable("DRAVATRO_LED_PORT", l_Board.Port);
             Load("LEDManager");
             UnityHost.RunFrame(0.01f);
-            typeof(LEDManager).GetField("m_LEDController", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(LEDManager.Instance, new LedController(l_Board.Port, 4));
+            System.Environment.SetEnvironmentVariable("DRAVATRO_LED_PORT", null);
 
             LEDManager.Instance.PlayEvent(LEDManager.Instance.m_DefeatEvent);
             Run(0.5f, 0.5f);  // first key frame: four red lights, then black up to the channel's count
@@ -74,6 +73,21 @@ namespace DRAVATRO.Tests
             // The worker must have had the board's last answer before the board goes away.
             typeof(LEDManager).GetField("m_StopThread", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(LEDManager.Instance, true);
             ((System.Threading.Thread)typeof(LEDManager).GetField("m_LedThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LEDManager.Instance)).Join();
+        }
+
+        [Fact]
+        public void TestTool_SendsMovingRampsOnFourChannels_AndBlackWhenItEnds()
+        {
+            using var l_Board = new LedBoardProcess();
+            System.Environment.SetEnvironmentVariable("DRAVATRO_LED_PORT", l_Board.Port);
+            Program.CreateObjects("", new[] { "TestLEDLights" });
+            Run(0.1f);
+            System.Environment.SetEnvironmentVariable("DRAVATRO_LED_PORT", null);
+            Assert.True(l_Board.WaitFor(l => Enumerable.Range(0, 4).All(c => l.FindAll(s => s.StartsWith("strip " + c + ": 100 LEDs:")).Distinct().Count() >= 2)), l_Board.Output);
+
+            UnityHost.Reset();
+            string l_Black = ": 100 LEDs:" + string.Concat(Enumerable.Repeat(" (0,0,0)", 100));
+            Assert.True(l_Board.WaitFor(l => Enumerable.Range(0, 4).All(c => l.Contains("strip " + c + l_Black))), l_Board.Output);
         }
     }
 }

@@ -21,6 +21,11 @@ public class LEDManager : Singleton<LEDManager>
 
     [SerializeField]
     private int m_AmountOfLights = 186;
+    /// <summary>
+    /// The LED controller's port (e.g. /dev/pts/3); see GetPortNames.
+    /// </summary>
+    [SerializeField]
+    private string m_PortName = string.Empty;
     public LEDEvents m_TestEvent;
     public LEDEventData m_AttractModeEvent;
     public LEDEventData m_InsertCoinEvent;
@@ -76,16 +81,30 @@ public class LEDManager : Singleton<LEDManager>
         m_LedThread.Start();
     }
 
+    /// <summary>
+    /// The ports to try, in order: i_PortName, else DRAVATRO_LED_PORT, as named; when both are empty,
+    /// every serial port by its Windows device path.
+    /// </summary>
+    public static string[] GetPortNames(string i_PortName)
+    {
+        string l_PortName = string.IsNullOrEmpty(i_PortName) ? System.Environment.GetEnvironmentVariable("DRAVATRO_LED_PORT") : i_PortName;
+        if (!string.IsNullOrEmpty(l_PortName))
+        {
+            return new string[] { l_PortName };
+        }
+        return Array.ConvertAll(SerialPort.GetPortNames(), p => @"\\.\" + p);
+    }
+
     void Start()
     {
         // Uses the first port on which a controller opens; if none opens, m_LEDController and
         // m_ColorPaletteList stay null.
-        string[] portNames = SerialPort.GetPortNames();
+        string[] portNames = GetPortNames(m_PortName);
         foreach (string portName in portNames)
         {
             try 
             {
-                m_LEDController = new LedController(@"\\.\" + portName, CHANNELCOUNT);
+                m_LEDController = new LedController(portName, CHANNELCOUNT);
             }
             catch(Exception)
             {

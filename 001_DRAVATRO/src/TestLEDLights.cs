@@ -13,6 +13,11 @@ using static LedControllerLib.LedProtocolTypes;
 public class TestLEDLights : MonoBehaviour
 {
     LedController mo_LEDController;
+    /// <summary>
+    /// The LED controller's port, read as LEDManager reads its own (LEDManager.GetPortNames).
+    /// </summary>
+    [SerializeField]
+    private string m_PortName = string.Empty;
     const int msi_CHANNELCOUNT = 4;
     const int msi_FRAMESIZE = 100;
     const float mf_ATTENUATION = 0.1f;
@@ -25,14 +30,14 @@ public class TestLEDLights : MonoBehaviour
     void Start()
     {
         UnityEngine.Debug.Log("==> LED: Start <==");
-        string[] ports = SerialPort.GetPortNames();
+        string[] ports = LEDManager.GetPortNames(m_PortName);
         foreach (string port in ports)
         {
             try
             {
-                // Windows device-path prefix, so port names such as COM10 open as well. A port
-                // that throws here is skipped.
-                mo_LEDController = new LedController("\\\\.\\" + port, msi_CHANNELCOUNT);
+                // A searched port has the Windows device-path prefix, so port names such as COM10
+                // open as well. A port that throws here is skipped.
+                mo_LEDController = new LedController(port, msi_CHANNELCOUNT);
             }
             catch (Exception)
             {
