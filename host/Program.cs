@@ -1,5 +1,6 @@
-// The start: creates the scene's managers from their prefabs, then runs frames at 60 a second, feeding the terminal's
-// keys to Input, until the game quits or standard input ends. Every decision is the game's scripts'.
+// The start: creates the entry scene's objects from their prefabs (its download screen loads the game's scene, the managers),
+// then runs frames at 60 a second, feeding the terminal's keys to Input, until the game quits or standard input ends. Every
+// decision is the game's scripts'.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -8,6 +9,9 @@ using UnityEngine;
 
 public static class Program
 {
+    // The entry scene's objects, 001_DRAVATRO/Resources/EntryScene/.
+    public static readonly string[] ENTRY_SCENE = { "GooglePlayDownloaderManager", "DownloadScreen" };
+
     // The managers of 001_DRAVATRO/Resources/Managers/, in the order the scene creates them.
     public static readonly string[] MANAGERS =
     {
@@ -41,7 +45,7 @@ public static class Program
 
     static int Main(string[] i_Args)
     {
-        // With arguments, the named prefabs of 001_DRAVATRO/Resources/ instead of the game's scene, e.g. the LED test
+        // With arguments, the named prefabs of 001_DRAVATRO/Resources/ instead of the entry scene, e.g. the LED test
         // tool: dotnet run --project host -- TestLEDLights
         if (i_Args.Length > 0)
         {
@@ -49,7 +53,7 @@ public static class Program
         }
         else
         {
-            CreateScene();
+            CreateEntryScene();
         }
 
         // Ctrl+C closes the application as closing its window would: OnApplicationQuit and OnDestroy run.
@@ -82,7 +86,16 @@ public static class Program
     }
 
     /// <summary>
-    /// The scene: one object per manager, instantiated from its prefab.
+    /// The entry scene. Its download screen loads the game's scene, "ApplicationLauncher" (CreateScene).
+    /// </summary>
+    public static void CreateEntryScene()
+    {
+        UnityHost.Scenes["ApplicationLauncher"] = CreateScene;
+        CreateObjects("EntryScene/", ENTRY_SCENE);
+    }
+
+    /// <summary>
+    /// The game's scene, "ApplicationLauncher": one object per manager, instantiated from its prefab.
     /// </summary>
     public static void CreateScene()
     {

@@ -42,15 +42,12 @@ namespace DRAVATRO.Tests
         [Fact]
         public void DownloadScreen_WithNoDownloadNeeded_LoadsTheLauncherSceneThroughTheLoadingWindow()
         {
-            Boot();
-            new GameObject("Launcher").AddComponent<DownloadScreen>();
-            UnityHost.RunFrame(0.02f);
-            Assert.NotNull(LoadingWindow.m_LoadingOperations);
-
-            WindowManager.Instance.AddWindow(WindowID.ID.LoadingWindow);
-            UnityHost.RunFrame(0.02f);
-            Assert.Null(LoadingWindow.m_LoadingOperations);
-            Assert.False(GooglePlayDownloaderManager.Instance.LoadNextLevel());
+            Program.CreateEntryScene();
+            Run(1f);
+            Assert.Contains("SceneManager: loading ApplicationLauncher", m_Screen.ToString());
+            Assert.Null(UnityEngine.Object.FindObjectOfType<DownloadScreen>());  // the entry scene went with the load
+            Assert.False(GooglePlayDownloaderManager.Exists());
+            Assert.IsType<AttractMenuState>(GameplayManager.Instance.CurrentState);
         }
 
         [Fact]

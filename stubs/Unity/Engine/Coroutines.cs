@@ -121,10 +121,16 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>A scene load that completes on a later frame (no scene is ever loaded).</summary>
+    /// <summary>A scene load that completes on a later frame, when it loads the scene.</summary>
     public partial class AsyncOperation : YieldInstruction
     {
         private readonly int m_StartFrame = Time.frameCount;
+        private readonly Action m_Load;
+
+        internal AsyncOperation(Action i_Load)
+        {
+            m_Load = i_Load;
+        }
 
         public bool isDone { get; private set; }
 
@@ -136,6 +142,7 @@ namespace UnityEngine
             {
                 isDone = true;
                 UnityHost.s_Operations.Remove(this);
+                m_Load();
             }
         }
     }

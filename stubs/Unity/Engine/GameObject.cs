@@ -11,6 +11,7 @@ namespace UnityEngine
         internal Transform m_Transform;
         internal bool m_ActiveSelf = true;
         internal bool m_InScene;
+        internal bool m_DontDestroyOnLoad;
         private string m_Tag = "Untagged";
 
         public GameObject() : this("New Game Object")

@@ -73,9 +73,15 @@ namespace UnityEngine
         /// <summary>Destroyed at the end of the frame (or after t seconds of scaled time).</summary>
         public static void Destroy(Object obj, float t = 0f) => UnityHost.ScheduleDestroy(obj, t);
 
-        /// <summary>Nothing to do: no scene is ever unloaded.</summary>
+        /// <summary>The object's root stays when a scene is loaded (SceneManager.LoadSceneAsync).</summary>
         public static void DontDestroyOnLoad(Object target)
         {
+            Transform l_Root = (target as GameObject ?? ((Component)target).gameObject).m_Transform;
+            while (l_Root.m_Parent is not null)
+            {
+                l_Root = l_Root.m_Parent;
+            }
+            l_Root.m_GameObject.m_DontDestroyOnLoad = true;
         }
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));

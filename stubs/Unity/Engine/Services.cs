@@ -188,12 +188,26 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    /// <summary>No scene exists: loads complete on a later frame and load nothing.</summary>
+    /// <summary>The scenes are the host's (UnityHost.Scenes). A load completes on a later frame: the root objects not kept by
+    /// DontDestroyOnLoad go, then the scene's objects are created.</summary>
     public partial class SceneManager
     {
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
-            AsyncOperation l_Op = new AsyncOperation();
+            if (!UnityHost.Scenes.TryGetValue(sceneName, out Action l_Create))
+            {
+                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded: the host has no such scene.");
+                return null;
+            }
+            UnityHost.WriteLine("SceneManager: loading " + sceneName);
+            AsyncOperation l_Op = new AsyncOperation(() =>
+            {
+                foreach (GameObject l_Go in UnityHost.s_SceneObjects.FindAll(g => !g.m_DontDestroyOnLoad && g.m_Transform.m_Parent is null))
+                {
+                    UnityHost.DestroyNow(l_Go);
+                }
+                l_Create();
+            });
             UnityHost.s_Operations.Add(l_Op);
             return l_Op;
         }

@@ -32,6 +32,9 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; set; }
 
+        /// <summary>The scenes SceneManager loads by name, each creating its objects (set by the host).</summary>
+        public static Dictionary<string, Action> Scenes { get; } = new Dictionary<string, Action>();
+
         /// <summary>Every exception logged (Debug.LogException and exceptions thrown by scripts the loop called), for tests.</summary>
         public static List<Exception> LoggedExceptions { get; } = new List<Exception>();
 
