@@ -25,7 +25,6 @@ public static class Program
         "FogManager",
         "ServerRequestManager",
         "WindowManager",
-        "KaboomAdrioFx",
         "KaboomManager",
         "DRAVATROInputManager",
         "ArcadeManager",

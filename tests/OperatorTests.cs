@@ -1,8 +1,7 @@
 // The operator menu and the machine's saved state: settings changed with the keys are saved at once and read back
-// after a restart, an old or damaged save resets, and the statistics page shows what the bookkeeping counted.
+// after a restart, and the statistics page shows what the bookkeeping counted.
 using System;
 using System.IO;
-using System.Text;
 using DRAVATRO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -68,47 +67,6 @@ namespace DRAVATRO.Tests
             Assert.Equal(2, OperatorMenu.Instance.CreditsPerGame);
             Assert.Contains("[Windows/AttractModeWindow/Menu/Player1/Credits] 0/2", m_Screen.ToString());
             Assert.Empty(UnityHost.LoggedExceptions);
-        }
-
-        [Fact]
-        public void SaveFromAnOlderVersion_ResetsToFactoryValues()
-        {
-            Boot();
-            LowerPriceWithTheKeys(1);
-            byte[] l_File = File.ReadAllBytes(SaveFile);
-            BitConverter.GetBytes(0).CopyTo(l_File, 4);  // the version, after the magic number
-            File.WriteAllBytes(SaveFile, l_File);
-
-            Restart();
-            Assert.Equal(0, SaveGameManager.Instance.GetCurrentFileVersion());
-            Assert.Equal(4, OperatorMenu.Instance.CreditsPerGame);
-            Assert.Equal(20, OperatorMenu.Instance.GameAudioVolume);
-        }
-
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void DamagedSave_ResetsToFactoryValues(bool i_Truncated)
-        {
-            Boot();
-            LowerPriceWithTheKeys(1);
-            byte[] l_File = File.ReadAllBytes(SaveFile);
-            // OperatorMenu's block: its key, length and checksum, then the price first.
-            int l_Price = IndexOf(l_File, Encoding.UTF8.GetBytes("OperatorMenu")) + "OperatorMenu".Length + 8;
-            Assert.Equal(3, BitConverter.ToInt32(l_File, l_Price));
-            if (i_Truncated)
-            {
-                Array.Resize(ref l_File, l_Price + 100);
-            }
-            else
-            {
-                l_File[l_Price] = 9;
-            }
-            File.WriteAllBytes(SaveFile, l_File);
-
-            Restart();
-            Assert.Equal(4, OperatorMenu.Instance.CreditsPerGame);
-            Assert.Equal(DateTime.Now.Day, OperatorMenu.Instance.LastResetDay);
         }
 
         [Fact]
@@ -179,18 +137,6 @@ namespace DRAVATRO.Tests
             Assert.Equal(0, OperatorMenu.Instance.LastResetTickets);
             Assert.Equal(4, OperatorMenu.Instance.LifeTimeCredits);
             Assert.Empty(UnityHost.LoggedExceptions);
-        }
-
-        static int IndexOf(byte[] i_Data, byte[] i_Part)
-        {
-            for (int i = 0; i + i_Part.Length <= i_Data.Length; i++)
-            {
-                if (i_Data.AsSpan(i, i_Part.Length).SequenceEqual(i_Part))
-                {
-                    return i;
-                }
-            }
-            return -1;
         }
     }
 }

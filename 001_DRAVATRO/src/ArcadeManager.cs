@@ -20,9 +20,9 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
     /// Coins of counters one and two from which the credits warning shows; the same bound as
     /// OperatorMenu.CheckCoins, whose flag never goes down again on its own.
     /// </summary>
-    private const int TooManyCreditsCount = 40;
-    private const int PlayerCount = 2;
-    private const int SelectLight = PlayerCount;
+    private const int TOO_MANY_CREDITS_COUNT = 40;
+    private const int PLAYER_COUNT = 2;
+    private const int SELECT_LIGHT = PLAYER_COUNT;
 
     public bool m_InAttractMode;
 
@@ -33,15 +33,15 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
     public float m_LightBlinkPeriod = 0.5f;
 
     private Action<ushort, ushort> m_OnCoinReceived;
-    private readonly bool[] m_IsPlaying = new bool[PlayerCount];
+    private readonly bool[] m_IsPlaying = new bool[PLAYER_COUNT];
 
     private bool m_HasError;
     private ErrorType m_Error;
 
     // Lamps: players one and two, then select. Wanted state and what the board shows now.
-    private readonly bool[] m_LightOn = new bool[PlayerCount + 1];
-    private readonly bool[] m_LightBlink = new bool[PlayerCount + 1];
-    private readonly bool[] m_LightShown = new bool[PlayerCount + 1];
+    private readonly bool[] m_LightOn = new bool[PLAYER_COUNT + 1];
+    private readonly bool[] m_LightBlink = new bool[PLAYER_COUNT + 1];
+    private readonly bool[] m_LightShown = new bool[PLAYER_COUNT + 1];
     private float m_BlinkTimer;
     private bool m_BlinkPhase;
 
@@ -125,7 +125,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
         ushort l_Coin1 = 0;
         ushort l_Coin2 = 0;
         KaboomManager.Instance.GetCoinCount(ref l_Coin1, ref l_Coin2);
-        if (m_InAttractMode && OperatorMenu.Instance.TooManyCredits && l_Coin1 + l_Coin2 >= TooManyCreditsCount)
+        if (m_InAttractMode && OperatorMenu.Instance.TooManyCredits && l_Coin1 + l_Coin2 >= TOO_MANY_CREDITS_COUNT)
         {
             RaiseError(ErrorType.TooManyCredits);
         }
@@ -173,7 +173,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
 
     private void OnPlayerReady(PlayerID i_ID)
     {
-        if ((int)i_ID < PlayerCount)
+        if ((int)i_ID < PLAYER_COUNT)
         {
             m_IsPlaying[(int)i_ID] = true;
         }
@@ -181,7 +181,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
 
     public void ResetPlayers()
     {
-        for (int i = 0; i < PlayerCount; i++)
+        for (int i = 0; i < PLAYER_COUNT; i++)
         {
             m_IsPlaying[i] = false;
         }
@@ -193,7 +193,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
     /// </summary>
     public void SetPlayerReady(PlayerID i_ID)
     {
-        if ((int)i_ID < PlayerCount && !OperatorMenu.Instance.IsFreeGameMode &&
+        if ((int)i_ID < PLAYER_COUNT && !OperatorMenu.Instance.IsFreeGameMode &&
             GetPlayerCoinAmount(i_ID) >= OperatorMenu.Instance.CreditsPerGame)
         {
             m_IsPlaying[(int)i_ID] = true;
@@ -211,7 +211,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
             return;
         }
 
-        for (int i = 0; i < PlayerCount; i++)
+        for (int i = 0; i < PLAYER_COUNT; i++)
         {
             m_IsPlaying[i] = GetPlayerCoinAmount((PlayerID)i) >= OperatorMenu.Instance.CreditsPerGame;
         }
@@ -219,7 +219,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
 
     public bool IsPlayerPlaying(PlayerID i_ID)
     {
-        return (int)i_ID < PlayerCount && m_IsPlaying[(int)i_ID];
+        return (int)i_ID < PLAYER_COUNT && m_IsPlaying[(int)i_ID];
     }
 
     public bool BothPlayerPlaying()
@@ -251,7 +251,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
 
     private bool CanShareCredits(int i_ID)
     {
-        if (i_ID < 0 || i_ID >= PlayerCount || m_IsPlaying[i_ID] ||
+        if (i_ID < 0 || i_ID >= PLAYER_COUNT || m_IsPlaying[i_ID] ||
             OperatorMenu.Instance.IsFreeGameMode || !OperatorMenu.Instance.IsCreditsSharingEnabled)
         {
             return false;
@@ -504,7 +504,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
     /// </summary>
     public void OpenPlayerLight(PlayerID i_ID, bool i_Blink)
     {
-        if ((int)i_ID < PlayerCount)
+        if ((int)i_ID < PLAYER_COUNT)
         {
             SetLight((int)i_ID, true, i_Blink);
             Debug.Log("Player " + ((int)i_ID + 1) + ": press" + (i_Blink ? " repeatedly" : " now"));
@@ -513,7 +513,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
 
     public void ClearPlayerLight(PlayerID i_ID)
     {
-        if ((int)i_ID < PlayerCount)
+        if ((int)i_ID < PLAYER_COUNT)
         {
             SetLight((int)i_ID, false, false);
         }
@@ -521,7 +521,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
 
     public void OpenAllPlayerLight(bool i_Blink)
     {
-        for (int i = 0; i < PlayerCount; i++)
+        for (int i = 0; i < PLAYER_COUNT; i++)
         {
             SetLight(i, true, i_Blink);
         }
@@ -529,7 +529,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
 
     public void ClearAllPlayerLight()
     {
-        for (int i = 0; i < PlayerCount; i++)
+        for (int i = 0; i < PLAYER_COUNT; i++)
         {
             SetLight(i, false, false);
         }
@@ -537,12 +537,12 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
 
     public void OpenSelectLight(bool i_Blink)
     {
-        SetLight(SelectLight, true, i_Blink);
+        SetLight(SELECT_LIGHT, true, i_Blink);
     }
 
     public void ClearSelectLight()
     {
-        SetLight(SelectLight, false, false);
+        SetLight(SELECT_LIGHT, false, false);
     }
 
     public void ClearAllButtonsLight()
@@ -556,7 +556,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
     /// </summary>
     public void SetReadyLights()
     {
-        for (int i = 0; i < PlayerCount; i++)
+        for (int i = 0; i < PLAYER_COUNT; i++)
         {
             SetLight(i, m_IsPlaying[i], false);
         }
@@ -567,7 +567,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
     /// </summary>
     public void CheckCreditSharingLight()
     {
-        for (int i = 0; i < PlayerCount; i++)
+        for (int i = 0; i < PLAYER_COUNT; i++)
         {
             if (CanShareCredits(i))
             {
@@ -594,7 +594,7 @@ public class ArcadeManager : DRAVATRO.Singleton<ArcadeManager>
         }
         m_LightShown[i_Light] = i_On;
 
-        if (i_Light == SelectLight)
+        if (i_Light == SELECT_LIGHT)
         {
             if (m_SelectLightOutput != 0)
             {

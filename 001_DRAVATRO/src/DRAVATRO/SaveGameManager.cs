@@ -11,10 +11,9 @@ namespace DRAVATRO
     /// registrant (keyed by its full type name) owns one binary block. Register loads the
     /// registrant's block at once, or resets it when there is none or it cannot be read, so the
     /// data is ready as soon as Register returns. SaveAllData writes every block to the file at
-    /// once; blocks of keys not registered in this run are kept as they are. A file of an older
-    /// version, or a block whose checksum does not match, is not loaded: its registrants reset.
-    /// File layout: int magic, int version, int block count, then per block: string key,
-    /// int length, int checksum, bytes.
+    /// once; blocks of keys not registered in this run are kept as they are. The blocks of a file
+    /// of any version are loaded; a registrant reads GetCurrentFileVersion to know their layout.
+    /// File layout: int version, int block count, then per block: string key, int length, bytes.
     /// </summary>
     public class SaveGameManager : Singleton<SaveGameManager>
     {
@@ -22,7 +21,6 @@ namespace DRAVATRO
         /// Version written in the file. A file version below 1 means OperatorMenu reads nothing.
         /// </summary>
         public const int FILE_VERSION = 1;
-        private const int FILE_MAGIC = 0x56415244; // "DRAV"
 
         /// <summary>
         /// Name of the save file in Application.persistentDataPath.
@@ -151,41 +149,12 @@ namespace DRAVATRO
                 using (FileStream l_Stream = File.OpenRead(l_Path))
                 using (BinaryReader l_Reader = new BinaryReader(l_Stream, Encoding.UTF8))
                 {
-                    if (l_Reader.ReadInt32() != FILE_MAGIC)
-                    {
-                        throw new InvalidDataException("not a save file");
-                    }
-
-                    int l_Version = l_Reader.ReadInt32();
+                    m_FileVersion = l_Reader.ReadInt32();
                     int l_Count = l_Reader.ReadInt32();
-                    m_FileVersion = l_Version;
-                    if (l_Version < FILE_VERSION)
-                    {
-                        // Blocks of an older layout are not read: every registrant resets.
-                        Debug.LogWarning("SaveGameManager: " + l_Path + " is from version " + l_Version + ", the data is reset");
-                        return;
-                    }
-
                     for (int i = 0; i < l_Count; i++)
                     {
                         string l_Key = l_Reader.ReadString();
-                        int l_Length = l_Reader.ReadInt32();
-                        int l_Checksum = l_Reader.ReadInt32();
-                        if (l_Length < 0 || l_Length > l_Stream.Length - l_Stream.Position)
-                        {
-                            throw new InvalidDataException("bad block length");
-                        }
-
-                        byte[] l_Block = l_Reader.ReadBytes(l_Length);
-                        // A damaged block is left out: its registrant resets.
-                        if (Checksum(l_Block) == l_Checksum)
-                        {
-                            m_Blocks[l_Key] = l_Block;
-                        }
-                        else
-                        {
-                            Debug.LogWarning("SaveGameManager: the saved data of " + l_Key + " is damaged, it is reset");
-                        }
+                        m_Blocks[l_Key] = l_Reader.ReadBytes(l_Reader.ReadInt32());
                     }
                 }
             }
@@ -198,16 +167,14 @@ namespace DRAVATRO
         private void WriteFile()
         {
             string l_Path = FilePath;
-            string l_TempPath = l_Path + ".tmp";
 
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(l_Path)));
 
-                using (FileStream l_Stream = File.Create(l_TempPath))
+                using (FileStream l_Stream = File.Create(l_Path))
                 using (BinaryWriter l_Writer = new BinaryWriter(l_Stream, Encoding.UTF8))
                 {
-                    l_Writer.Write(FILE_MAGIC);
                     l_Writer.Write(FILE_VERSION);
                     l_Writer.Write(m_Blocks.Count);
 
@@ -215,32 +182,16 @@ namespace DRAVATRO
                     {
                         l_Writer.Write(l_Block.Key);
                         l_Writer.Write(l_Block.Value.Length);
-                        l_Writer.Write(Checksum(l_Block.Value));
                         l_Writer.Write(l_Block.Value);
                     }
                 }
 
-                // The old file is replaced only once the new one is complete.
-                File.Move(l_TempPath, l_Path, true);
                 m_FileVersion = FILE_VERSION;
             }
             catch (Exception l_Exception)
             {
                 Debug.LogError("SaveGameManager: writing " + l_Path + " failed: " + l_Exception.Message);
             }
-        }
-
-        /// <summary>
-        /// FNV-1a hash of a block, to tell a damaged block from a good one.
-        /// </summary>
-        private static int Checksum(byte[] i_Block)
-        {
-            uint l_Hash = 2166136261;
-            foreach (byte l_Byte in i_Block)
-            {
-                l_Hash = (l_Hash ^ l_Byte) * 16777619;
-            }
-            return (int)l_Hash;
         }
     }
 }

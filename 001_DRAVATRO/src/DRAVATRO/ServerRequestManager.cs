@@ -12,7 +12,7 @@ namespace DRAVATRO
     /// <summary>
     /// Sends requests to the operator server: the payload is posted as JSON to
     /// "&lt;address&gt;/&lt;action&gt;" over HTTP, and the callback is called once, on the main
-    /// thread (from Update), with SUCCESS and the decoded JSON answer, or ERROR. An empty
+    /// thread (from Update), with SUCCESS or ERROR; the answer's body is not read. An empty
     /// ServerAddress (the default) turns the server off.
     /// </summary>
     public class ServerRequestManager : Singleton<ServerRequestManager>
@@ -21,8 +21,8 @@ namespace DRAVATRO
         public const int ERROR = 1;
 
         /// <summary>
-        /// Result code, decoded answer (an empty dictionary when there is none), and the user data
-        /// given to SendRequest, unchanged.
+        /// Result code, data (an empty dictionary: the answer is not read), and the user data given
+        /// to SendRequest, unchanged.
         /// </summary>
         public delegate void RequestCallback(int i_ResultCode, Dictionary<string, object> i_Data, object i_UserData);
 
@@ -54,7 +54,7 @@ namespace DRAVATRO
         {
             if (string.IsNullOrEmpty(i_Address))
             {
-                Deliver(i_Callback, ERROR, null, i_UserData);
+                Deliver(i_Callback, ERROR, i_UserData);
                 return;
             }
 
@@ -67,7 +67,7 @@ namespace DRAVATRO
             catch (Exception l_Exception)
             {
                 Debug.LogWarning("ServerRequestManager: cannot encode the " + i_Action + " request: " + l_Exception.Message);
-                Deliver(i_Callback, ERROR, null, i_UserData);
+                Deliver(i_Callback, ERROR, i_UserData);
                 return;
             }
 
@@ -81,16 +81,13 @@ namespace DRAVATRO
             Task.Run(async () =>
             {
                 int l_Result = ERROR;
-                Dictionary<string, object> l_Data = null;
                 string l_Warning = null;
                 try
                 {
                     using (StringContent l_Content = new StringContent(l_Json, Encoding.UTF8, "application/json"))
                     using (HttpResponseMessage l_Response = await l_Client.PostAsync(l_Url, l_Content))
                     {
-                        string l_Body = await l_Response.Content.ReadAsStringAsync();
-                        l_Data = Decode(l_Body);
-                        if (l_Response.IsSuccessStatusCode && l_Data != null)
+                        if (l_Response.IsSuccessStatusCode)
                         {
                             l_Result = SUCCESS;
                         }
@@ -101,7 +98,7 @@ namespace DRAVATRO
                     l_Warning = "ServerRequestManager: " + l_Url + " failed: " + l_Exception.Message;
                 }
 
-                Deliver(i_Callback, l_Result, l_Data, i_UserData, l_Warning);
+                Deliver(i_Callback, l_Result, i_UserData, l_Warning);
             });
         }
 
@@ -128,9 +125,8 @@ namespace DRAVATRO
         /// <summary>
         /// Queues the callback (and the warning, if any) for the main thread.
         /// </summary>
-        private void Deliver(RequestCallback i_Callback, int i_Result, Dictionary<string, object> i_Data, object i_UserData, string i_Warning = null)
+        private void Deliver(RequestCallback i_Callback, int i_Result, object i_UserData, string i_Warning = null)
         {
-            Dictionary<string, object> l_Data = i_Data ?? new Dictionary<string, object>();
             m_Results.Enqueue(() =>
             {
                 if (i_Warning != null)
@@ -140,70 +136,9 @@ namespace DRAVATRO
 
                 if (i_Callback != null)
                 {
-                    i_Callback(i_Result, l_Data, i_UserData);
+                    i_Callback(i_Result, new Dictionary<string, object>(), i_UserData);
                 }
             });
-        }
-
-        /// <summary>
-        /// The answer as a dictionary (objects as Dictionary&lt;string, object&gt;, arrays as
-        /// List&lt;object&gt;, whole numbers as long, others as double); an empty answer gives an
-        /// empty dictionary, anything that is not a JSON object gives null.
-        /// </summary>
-        private static Dictionary<string, object> Decode(string i_Body)
-        {
-            if (string.IsNullOrWhiteSpace(i_Body))
-            {
-                return new Dictionary<string, object>();
-            }
-
-            try
-            {
-                using (JsonDocument l_Document = JsonDocument.Parse(i_Body))
-                {
-                    return ToObject(l_Document.RootElement) as Dictionary<string, object>;
-                }
-            }
-            catch (JsonException)
-            {
-                return null;
-            }
-        }
-
-        private static object ToObject(JsonElement i_Element)
-        {
-            switch (i_Element.ValueKind)
-            {
-                case JsonValueKind.Object:
-                    Dictionary<string, object> l_Object = new Dictionary<string, object>();
-                    foreach (JsonProperty l_Property in i_Element.EnumerateObject())
-                    {
-                        l_Object[l_Property.Name] = ToObject(l_Property.Value);
-                    }
-                    return l_Object;
-                case JsonValueKind.Array:
-                    List<object> l_Array = new List<object>();
-                    foreach (JsonElement l_Item in i_Element.EnumerateArray())
-                    {
-                        l_Array.Add(ToObject(l_Item));
-                    }
-                    return l_Array;
-                case JsonValueKind.String:
-                    return i_Element.GetString();
-                case JsonValueKind.Number:
-                    long l_Long;
-                    if (i_Element.TryGetInt64(out l_Long))
-                    {
-                        return l_Long;
-                    }
-                    return i_Element.GetDouble();
-                case JsonValueKind.True:
-                    return true;
-                case JsonValueKind.False:
-                    return false;
-                default:
-                    return null;
-            }
         }
     }
 }

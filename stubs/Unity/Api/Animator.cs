@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Animator, AnimatorStateInfo, AnimatorControllerParameterType and RuntimeAnimatorController (controller asset format of the contract).
+// Stand-in for UnityEngine.Animator, AnimatorStateInfo, AnimatorControllerParameterType and RuntimeAnimatorController (a controller is a RuntimeAnimatorController asset: m_DefaultState, m_Layers, m_States; file format in Engine/Resources.cs).
 #pragma warning disable CS0649 // serialized fields are set by the Resources loader
 using System;
 using System.Collections.Generic;
@@ -26,7 +26,6 @@ namespace UnityEngine
 
         /// <summary>Hash of "Layer.State"; 0 when there is no state.</summary>
         public int fullPathHash => m_FullPathHash;
-        public int shortNameHash => m_ShortNameHash;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
         public bool loop => m_Loop;

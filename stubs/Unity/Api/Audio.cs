@@ -36,7 +36,6 @@ namespace UnityEngine
         [SerializeField] private float m_Volume = 1f;
         [SerializeField] private float m_Pitch = 1f;
         [SerializeField] private bool m_Loop;
-        [SerializeField] private bool m_Mute;
         [System.NonSerialized] private bool m_Playing;
         [System.NonSerialized] private float m_Time;
 
@@ -64,12 +63,6 @@ namespace UnityEngine
             set { m_Loop = value; }
         }
 
-        public bool mute
-        {
-            get { return m_Mute; }
-            set { m_Mute = value; }
-        }
-
         public bool isPlaying => m_Playing;
         public float time => m_Time;
 
@@ -86,10 +79,6 @@ namespace UnityEngine
         }
 
         public void Pause() => m_Playing = false;
-
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-        }
 
         private void Update()
         {

@@ -126,7 +126,6 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float l_Value) ? l_Value : 0f;
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         public Color GetColor(string name) => m_Colors.TryGetValue(name, out Color l_Value) ? l_Value : new Color(0f, 0f, 0f, 0f);
         public void SetVector(string name, Vector4 value) => m_Vectors[name] = value;

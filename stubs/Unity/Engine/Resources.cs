@@ -1,4 +1,10 @@
-// Stand-in for UnityEngine.Resources: assets and prefabs read from <ResourcesRoot>/<path>.json (format: /tmp/plan/CONTRACT.md).
+// Stand-in for UnityEngine.Resources: assets and prefabs read from <ResourcesRoot>/<path>.json. A file holds either
+//   {"asset": "TypeName", "fields": {...}}: an asset (a ScriptableObject, an animator controller...) and its serialized fields, or
+//   {"prefab": node}: a GameObject tree, node = {"name", "active", "tag", "rect" (true: a RectTransform), "position",
+//   "rotation" (Euler angles), "scale", "components": [{"type", "enabled", "fields": {...}}], "children": [node, ...]}.
+// Field values: numbers, strings, bools, enums by name, vectors and colours as arrays, lists and arrays, [Serializable]
+// classes as objects, {"resource": path} for another asset or prefab, {"ref": path} for an object of the same prefab
+// ("" = its root; a component field takes that object's component of the field's type).
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -56,8 +56,6 @@ namespace UnityEngine
         private static HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
         private static HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
 
-        public static bool GetKey(KeyCode key) => s_Down.Contains(key);
-
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
 
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
@@ -115,7 +113,6 @@ namespace UnityEngine
 
     public partial struct Touch
     {
-        public int fingerId;
         public TouchPhase phase;
     }
 
@@ -173,8 +170,6 @@ namespace UnityEngine
         }
 
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-
-        public static bool isEditor => false;
 
         public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
 
