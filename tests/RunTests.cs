@@ -90,14 +90,18 @@ namespace DRAVATRO.Tests
         }
 
         [Fact]
-        public void Tutorial_NoPress_ShowsTooLate_TheAnswerRewindsAndTheRetryLeadsToTheIntro()
+        public void Tutorial_NoPress_ShowsTooLate_TheRetryLineShowsWhenAPressIsTaken_TheAnswerRewindsAndTheRetryLeadsToTheIntro()
         {
+            const string TRY_AGAIN = "[Windows/TutorialPopup/SinglePlayer/TryAgain] PRESS TO TRY AGAIN";
             StartGame();
             RunUntil(() => WindowManager.Instance.GetWindow(WindowID.ID.TutorialPopup) != null, 10f);
             Assert.True(GameplayManager.Instance.IsPaused);
             Assert.Contains("[Windows/TutorialPopup/SinglePlayer/Message] TOO LATE!", m_Screen.ToString());
+            Press();  // during the popup's input cooldown: ignored, and no retry line yet
+            Assert.NotNull(WindowManager.Instance.GetWindow(WindowID.ID.TutorialPopup));
+            Assert.DoesNotContain(TRY_AGAIN, m_Screen.ToString());
 
-            Run(1.5f);  // the popup's input cooldown
+            RunUntil(() => m_Screen.ToString().Contains(TRY_AGAIN), 1.5f);
             Press();
             Assert.Null(WindowManager.Instance.GetWindow(WindowID.ID.TutorialPopup));
             Assert.True(InState(Hero, 0, "TutorialRewind"));
@@ -242,12 +246,13 @@ namespace DRAVATRO.Tests
         }
 
         [Fact]
-        public void Demo_LeftAloneTheAttractScreenPlaysItselfInGodMode_ThenReturnsToTheAttractMenu()
+        public void Demo_LeftAloneTheAttractScreenPlaysItselfInGodModeUnderItsCallToAction_ThenReturnsToTheAttractMenu()
         {
             Boot();
             Random.InitState(3);
             RunUntil(() => State is DemoState, 15f);
             Assert.True(GameplayManager.Instance.m_GodMode);
+            Assert.Contains("[Windows/AttractModeWindow/Demo/LabelInsertCreditsDemo] INSERT CREDITS", m_Screen.ToString());
 
             RunUntil(() => Score > 0f, 10f);
             Assert.False(Hero.IsDeadOrDying);

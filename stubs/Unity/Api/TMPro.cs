@@ -41,6 +41,8 @@ namespace TMPro
             }
         }
 
+        internal override string ScreenText => m_text;
+
         public VertexGradient colorGradient
         {
             get { return m_fontColorGradient; }

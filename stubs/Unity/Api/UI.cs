@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI (Graphic, MaskableGraphic, Image, Text, Selectable, Button, Toggle): state only; Text changes are printed (once shown), Button clicks run their wired calls.
+// Stand-in for UnityEngine.UI (Graphic, MaskableGraphic, Image, Text, Selectable, Button, Toggle): state only; a Text is printed when it shows and on each change while shown, Button clicks run their wired calls.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -14,6 +14,17 @@ namespace UnityEngine.UI
         }
 
         public RectTransform rectTransform => transform as RectTransform;
+
+        /// <summary>The text on screen (Text, TMP_Text), printed when it becomes visible unless blank; null for other graphics.</summary>
+        internal virtual string ScreenText => null;
+
+        private void OnEnable()
+        {
+            if (!string.IsNullOrEmpty(ScreenText))
+            {
+                UnityHost.PrintText(this, ScreenText);
+            }
+        }
     }
 
     public abstract partial class MaskableGraphic : Graphic
@@ -42,8 +53,6 @@ namespace UnityEngine.UI
     public partial class Text : MaskableGraphic
     {
         [SerializeField] private string m_Text = "";
-        /// <summary>A change made while the text was hidden shows when it becomes visible.</summary>
-        private bool m_ChangedHidden;
 
         public virtual string text
         {
@@ -54,20 +63,12 @@ namespace UnityEngine.UI
                 if (l_Value != m_Text)
                 {
                     m_Text = l_Value;
-                    m_ChangedHidden = !gameObject.activeInHierarchy;
                     UnityHost.PrintText(this, l_Value);
                 }
             }
         }
 
-        private void OnEnable()
-        {
-            if (m_ChangedHidden)
-            {
-                m_ChangedHidden = false;
-                UnityHost.PrintText(this, m_Text);
-            }
-        }
+        internal override string ScreenText => m_Text;
     }
 
     public partial class Selectable : UIBehaviour

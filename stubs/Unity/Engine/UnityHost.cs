@@ -120,10 +120,10 @@ namespace UnityEngine
             return l_Path;
         }
 
-        /// <summary>The text screen: prints "[path] text" when the component's object is in the scene and active.</summary>
-        public static void PrintText(Component i_Source, string i_Text)
+        /// <summary>The text screen: prints "[path] text" when the text is visible (its object active in the scene, it enabled: OnEnable sent).</summary>
+        public static void PrintText(Behaviour i_Source, string i_Text)
         {
-            if (i_Source is null || i_Source.m_Destroyed || !i_Source.gameObject.m_InScene || !i_Source.gameObject.activeInHierarchy)
+            if (i_Source is null || !i_Source.m_IsEnabledSent)
             {
                 return;
             }
