@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro (TMP_Text, TextMeshProUGUI, VertexGradient): state only; text changes are printed like UI Text.
+// Stand-in for TextMesh Pro (TMP_Text, TextMeshProUGUI, VertexGradient): state only; a text is printed as it shows or changes, like UI Text.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -25,7 +25,6 @@ namespace TMPro
     {
         [SerializeField] protected string m_text = "";
         [SerializeField] protected VertexGradient m_fontColorGradient;
-        [SerializeField] protected bool m_enableVertexGradient;
 
         public virtual string text
         {
@@ -47,12 +46,6 @@ namespace TMPro
         {
             get { return m_fontColorGradient; }
             set { m_fontColorGradient = value; }
-        }
-
-        public bool enableVertexGradient
-        {
-            get { return m_enableVertexGradient; }
-            set { m_enableVertexGradient = value; }
         }
     }
 

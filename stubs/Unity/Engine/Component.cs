@@ -90,8 +90,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled => m_IsEnabled && m_GameObject != null && m_GameObject.activeInHierarchy;
     }
 
     public partial class MonoBehaviour : Behaviour
