@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using DRAVATRO;
@@ -235,6 +236,49 @@ namespace DRAVATRO.Tests
             Assert.Equal(3, SingleFeederCount());
             Assert.False(ArcadeManager.Instance.IsTicketFeederBusy());
             Assert.Empty(UnityHost.LoggedExceptions);
+        }
+
+        [Fact]
+        public void Backups_ClearCreditsDuringAPayout_LeavesNoTicketsOwed()
+        {
+            SetBoardEnv("KABOOM_TICKET_MS", "100");
+            BootWith(i_Backups: true);
+            ArcadeManager.Instance.GiveTickets(50, 0, true);
+            Run(1f);
+            Assert.DoesNotContain("\"Tickets1\": \"0\"", File.ReadAllText("ArcadeTickets"));
+            Press(KeyCode.O);
+            Assert.IsType<OperatorPopup>(WindowManager.Instance.GetWindow(WindowID.ID.OperatorPopup)).OnClick_ClearCredits(0);
+            Run(1f);
+            Assert.Contains("\"Tickets1\": \"0\"", File.ReadAllText("ArcadeTickets"));
+
+            UnityHost.Quit();
+            UnityHost.Reset();
+            SetBoardEnv("KABOOM_TICKET_MS", "0");
+            BootWith(i_Backups: true);
+            Run(2f);
+
+            Assert.Equal(0, SingleFeederCount());
+        }
+
+        [Fact]
+        public void Backups_AQuitDuringAPayout_OwesOnlyTheTicketsNotFedBeforeIt()
+        {
+            SetBoardEnv("KABOOM_TICKET_MS", "200");
+            SetBoardEnv("KABOOM_TICKET_STOCK", "5");
+            BootWith(i_Backups: true);
+            ArcadeManager.Instance.GiveTickets(9, 0, true);
+            Run(1f);
+            Thread.Sleep(1500); // the feeder pays its 5 tickets while no frame looks
+
+            // Power cut and restart, with a full feeder paying at once.
+            UnityHost.Quit();
+            UnityHost.Reset();
+            SetBoardEnv("KABOOM_TICKET_MS", "0");
+            SetBoardEnv("KABOOM_TICKET_STOCK", null);
+            BootWith(i_Backups: true);
+            Run(2f);
+
+            Assert.Equal(4, SingleFeederCount());
         }
 
         [Fact]

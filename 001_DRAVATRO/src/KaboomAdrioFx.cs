@@ -183,6 +183,8 @@ public class KaboomAdrioFx : Singleton<KaboomAdrioFx>
         // call do nothing.
         if (mb_Ready)
         {
+            // The last count, read before the reset: the tickets owed at quit are counted from it.
+            IsTicketFeederEmpty();
             KaboomAdrioFxDll.ResetTicketFeeder();
             KaboomAdrioFxDll.CloseLib();
             mb_Ready = false;
@@ -523,6 +525,8 @@ public class KaboomAdrioFx : Singleton<KaboomAdrioFx>
         m_ticketGiven = 0;
         m_ticketOwed = 0;
         m_ticketInsideFeeder = 0;
+        // The reset board counts from 0 again, so do these copies: a send it dropped is not owed.
+        m_ticketStartPointer = m_ticketEndPointer = m_ticketCounter = 0;
     }
 
     IEnumerator SendTicketsToFeeder()
@@ -656,9 +660,9 @@ public class KaboomAdrioFx : Singleton<KaboomAdrioFx>
             return true;
         }
 
+        // The count read is kept, so the tickets owed count every ticket fed so far.
         bool bFeederEmpty = true;
-        UInt16 ticketCounter = 0;
-        return IsTicketFeederEmpty(ref ticketCounter, ref bFeederEmpty);
+        return IsTicketFeederEmpty(ref m_ticketCounter, ref bFeederEmpty);
     }
 
     bool IsTicketFeederEmpty(ref UInt16 i_ticketCounter, ref bool b_Empty)

@@ -102,6 +102,8 @@ public class KaboomAdrioFxPlus : Singleton<KaboomAdrioFxPlus>
         if (mb_Ready)
         {
             KaboomAdrioFxPlusDllWrapper.KaboomAdrioFxPlusDll.ClearOutput(65440);
+            // The last count, read before the reset: the tickets owed at quit are counted from it.
+            IsTicketFeederEmpty();
             KaboomAdrioFxPlusDllWrapper.KaboomAdrioFxPlusDll.ResetTicketFeeder();
             KaboomAdrioFxPlusDllWrapper.KaboomAdrioFxPlusDll.CloseLib();
             mb_Ready = false;
@@ -454,6 +456,8 @@ public class KaboomAdrioFxPlus : Singleton<KaboomAdrioFxPlus>
         m_ticketGiven = 0; //total ticket fed from credits
         m_ticketOwed = 0; //unspent ticket
         m_ticketInsideFeeder = 0;
+        // The reset board counts from 0 again, so do these copies: a send it dropped is not owed.
+        m_ticketStartPointer = m_ticketEndPointer = m_ticketCounter = 0;
     }
 
     private IEnumerator SendTicketsToFeeder()
@@ -569,9 +573,9 @@ public class KaboomAdrioFxPlus : Singleton<KaboomAdrioFxPlus>
         {
             return true;
         }
+        // The count read is kept, so the tickets owed count every ticket fed so far.
         bool l_bEmpty = true;
-        UInt16 ui16_counter = 0;
-        return IsTicketFeederEmpty(ref ui16_counter, ref l_bEmpty);
+        return IsTicketFeederEmpty(ref m_ticketCounter, ref l_bEmpty);
     }
 
     private bool IsTicketFeederEmpty(ref UInt16 i_ticketCounter, ref bool b_Empty)

@@ -225,6 +225,12 @@ public class KaboomManager : DRAVATRO.Singleton<KaboomManager>
             m_KaboomAdrioFxPlusFourFeeders.Update();
         }
 
+        BackupTicketsOwed();
+    }
+
+    //-----------------------------------------------------------------------
+    private void BackupTicketsOwed()
+    {
         // The tickets owed change as tickets are given and fed; each change is backed up in units,
         // which LoadBackupTickets gives again after a restart.
         if (m_BackupTickets)
@@ -294,6 +300,9 @@ public class KaboomManager : DRAVATRO.Singleton<KaboomManager>
 
     private void Quit()
     {
+        // The board's count is read a last time (a board that closed first read it as it closed),
+        // and the tickets owed are backed up from it.
+        IsTicketFeederEmpty();
         if (m_KaboomAdrioFxPlusTwoFeeders != null)
         {
             m_KaboomAdrioFxPlusTwoFeeders.OnApplicationQuit();
@@ -302,6 +311,7 @@ public class KaboomManager : DRAVATRO.Singleton<KaboomManager>
         {
             m_KaboomAdrioFxPlusFourFeeders.OnApplicationQuit();
         }
+        BackupTicketsOwed();
 
         // The marker files are removed only on a deliberate quit. ForceQuit(false) keeps them in
         // place.

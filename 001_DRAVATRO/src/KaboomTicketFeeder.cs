@@ -95,7 +95,8 @@ internal class KaboomTicketFeeder
     }
 
     /// <summary>
-    /// A feeder error reports as empty without asking the board.
+    /// A feeder error reports as empty without asking the board. The count read is kept, so the
+    /// tickets owed count every ticket fed so far.
     /// </summary>
     public bool IsTicketFeederEmpty()
     {
@@ -104,8 +105,7 @@ internal class KaboomTicketFeeder
             return true;
         }
         bool l_bEmpty = true;
-        UInt16 ui16_counter = 0;
-        return IsTicketFeederEmpty(ref ui16_counter, ref l_bEmpty);
+        return IsTicketFeederEmpty(ref m_ticketCounter, ref l_bEmpty);
     }
 
     /// <summary>
@@ -242,6 +242,8 @@ internal class KaboomTicketFeeder
         m_ticketGiven = 0;
         m_ticketOwed = 0;
         m_ticketInsideFeeder = 0;
+        // The reset board counts from 0 again, so do these copies: a send it dropped is not owed.
+        m_ticketStartPointer = m_ticketEndPointer = m_ticketCounter = 0;
     }
 
     #endregion
