@@ -270,7 +270,7 @@ namespace DRAVATRO.Tests
             Run(1f);
             Thread.Sleep(1500); // the feeder pays its 5 tickets while no frame looks
 
-            // Power cut and restart, with a full feeder paying at once.
+            // Quit and restart, with a full feeder paying at once.
             UnityHost.Quit();
             UnityHost.Reset();
             SetBoardEnv("KABOOM_TICKET_MS", "0");
