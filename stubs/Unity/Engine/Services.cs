@@ -189,11 +189,7 @@ namespace UnityEngine.SceneManagement
     {
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
-            if (!UnityHost.Scenes.TryGetValue(sceneName, out Action l_Create))
-            {
-                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded: the host has no such scene.");
-                return null;
-            }
+            Action l_Create = UnityHost.Scenes[sceneName];
             UnityHost.WriteLine("SceneManager: loading " + sceneName);
             AsyncOperation l_Op = new AsyncOperation(() =>
             {
