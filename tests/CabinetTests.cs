@@ -50,6 +50,19 @@ namespace DRAVATRO.Tests
             Boot();
         }
 
+        /// <summary>
+        /// The game quits and starts again with the backups on and a full feeder paying at once.
+        /// </summary>
+        static void RestartWithBackups()
+        {
+            UnityHost.Quit();
+            UnityHost.Reset();
+            SetBoardEnv("KABOOM_TICKET_MS", "0");
+            SetBoardEnv("KABOOM_TICKET_STOCK", null);
+            BootWith(i_Backups: true);
+            Run(2f);
+        }
+
         static void Press(KeyCode i_Key, int i_Times = 1)
         {
             for (int i = 0; i < i_Times; i++)
@@ -224,12 +237,7 @@ namespace DRAVATRO.Tests
             Run(2f);
             Assert.Equal(2, SingleFeederCount());
 
-            // Power cut and restart, with a full feeder.
-            UnityHost.Quit();
-            UnityHost.Reset();
-            SetBoardEnv("KABOOM_TICKET_STOCK", null);
-            BootWith(i_Backups: true);
-            Run(2f);
+            RestartWithBackups();
 
             Assert.Equal(3, Coins(PlayerID.One));
             Assert.Contains("[Windows/AttractModeWindow/Menu/Player1/Credits] 3/4", m_Screen.ToString());
@@ -251,12 +259,7 @@ namespace DRAVATRO.Tests
             Run(1f);
             Assert.Contains("\"Tickets1\": \"0\"", File.ReadAllText("ArcadeTickets"));
 
-            UnityHost.Quit();
-            UnityHost.Reset();
-            SetBoardEnv("KABOOM_TICKET_MS", "0");
-            BootWith(i_Backups: true);
-            Run(2f);
-
+            RestartWithBackups();
             Assert.Equal(0, SingleFeederCount());
         }
 
@@ -270,14 +273,7 @@ namespace DRAVATRO.Tests
             Run(1f);
             Thread.Sleep(1500); // the feeder pays its 5 tickets while no frame looks
 
-            // Quit and restart, with a full feeder paying at once.
-            UnityHost.Quit();
-            UnityHost.Reset();
-            SetBoardEnv("KABOOM_TICKET_MS", "0");
-            SetBoardEnv("KABOOM_TICKET_STOCK", null);
-            BootWith(i_Backups: true);
-            Run(2f);
-
+            RestartWithBackups();
             Assert.Equal(4, SingleFeederCount());
         }
 
