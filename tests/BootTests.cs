@@ -114,6 +114,8 @@ namespace DRAVATRO.Tests
             // attract (layer 0), tutorial (1), error (2): the higher layer is drawn last, whatever the opening order
             Assert.Equal(new[] { WindowID.ID.AttractModeWindow, WindowID.ID.TutorialPopup, WindowID.ID.ErrorPopup }, WindowManager.Instance.GetAllWindowIDs());
             Assert.True(WindowManager.Instance.GetWindow(WindowID.ID.ErrorPopup).transform.GetSiblingIndex() > WindowManager.Instance.GetWindow(WindowID.ID.TutorialPopup).transform.GetSiblingIndex());
+            WindowManager.Instance.AddWindow(WindowID.ID.TutorialPopup, 3);  // the layer given, not the prefab's
+            Assert.Equal(new[] { WindowID.ID.AttractModeWindow, WindowID.ID.TutorialPopup, WindowID.ID.ErrorPopup, WindowID.ID.TutorialPopup }, WindowManager.Instance.GetAllWindowIDs());
 
             WindowManager.Instance.RemoveWindow(WindowID.ID.ErrorPopup);
             UnityHost.RunFrame(0.02f);

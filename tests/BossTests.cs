@@ -41,9 +41,10 @@ namespace DRAVATRO.Tests
 
         /// <summary>
         /// A paid game of player one as in the start (credits, the select key), its run played by god mode through
-        /// the play list and the pre-boss chase up to the boss cue; the fight is left to the test. Randoms are seeded.
+        /// the play list and the pre-boss chase up to the boss cue (or i_Until); the fight is left to the test.
+        /// Randoms are seeded.
         /// </summary>
-        static void PlayToTheBoss(System.Action i_EachFrame = null)
+        static void PlayToTheBoss(System.Action i_EachFrame = null, System.Func<bool> i_Until = null)
         {
             Boot();
             Random.InitState(8);
@@ -58,7 +59,7 @@ namespace DRAVATRO.Tests
             RunUntil(() =>
             {
                 i_EachFrame?.Invoke();
-                return State is BossState;
+                return i_Until == null ? State is BossState : i_Until();
             }, 150f);
             GameplayManager.Instance.m_GodMode = false;
         }
@@ -89,6 +90,37 @@ namespace DRAVATRO.Tests
             Assert.Contains("Beat Vulture!", m_Screen.ToString());
             RunUntil(() => Step == BossManager.BossState.Rumble, 5f);
             Assert.Empty(UnityHost.LoggedExceptions);
+        }
+
+        [Fact]
+        public void PreBoss_AGameOverDuringAnAttack_TheBossTakenAgainFromThePoolStillShoots()
+        {
+            Boot();
+            GameplayManager.Instance.OnGameStart();
+            BossManager.Instance.StartPreBoss();
+            Boss l_Boss = BossManager.Instance.m_Boss;
+            l_Boss.RequestShootLane(LevelManager.eLane.CENTER_LANE);
+            Run(0.2f);
+            GameplayManager.Instance.OnGameOver();  // the lane attack under way: the boss goes back to the pool
+
+            GameplayManager.Instance.OnGameStart();
+            BossManager.Instance.StartPreBoss();
+            Assert.Same(l_Boss, BossManager.Instance.m_Boss);
+            l_Boss.RequestShootBurst(LevelManager.eLane.LEFT_LANE);
+            Run(0.2f);
+            Assert.True(l_Boss.m_BossAnimator.GetCurrentAnimatorStateInfo(0).IsName("ShootBurst"));
+            Assert.Empty(UnityHost.LoggedExceptions);
+        }
+
+        [Fact]
+        public void PreBoss_TheRunRestartedDuringTheBossAttackSlowMotion_GoesOnAtFullSpeed()
+        {
+            PlayToTheBoss(null, () => Time.timeScale < 0.9f);
+            UnityHost.PressKey(KeyCode.L);
+            RunUntil(() => State is IntroState, 1f);
+            RunUntil(() => State is PlayState, 15f);
+            Run(1f);
+            Assert.Equal(1f, Time.timeScale);
         }
 
         [Fact]
@@ -283,6 +315,13 @@ namespace DRAVATRO.Tests
             Assert.Equal(200, ScoreManager.Instance.JackpotScore);
             EndGame(10);
             Assert.Equal(180, ScoreManager.Instance.JackpotScore);
+
+            // A bonus every game on average: the target rises to the lowest score saved.
+            ScoreManager.Instance.AddScore(300);
+            ScoreManager.Instance.AddScore(250);
+            OperatorMenu.Instance.BonusGameAverage = 1;
+            ScoreManager.Instance.InitJackpot();
+            Assert.Equal(250, ScoreManager.Instance.JackpotScore);
         }
 
         [Fact]

@@ -227,6 +227,24 @@ namespace DRAVATRO.Tests
             Assert.Empty(UnityHost.LoggedExceptions);
         }
 
+        [Theory]
+        [InlineData(KaboomManager.KaboomBoard.KaboomAdrioFx)]
+        [InlineData(KaboomManager.KaboomBoard.KaboomAdrioFxPlus)]
+        [InlineData(KaboomManager.KaboomBoard.KaboomAdrioFxPlusFourFeeders)]
+        public void JammedFeeder_OpensThePopup_AndKeepsTheTicketsOwed(KaboomManager.KaboomBoard i_Board)
+        {
+            SetBoardEnv("KABOOM_TICKET_MS", "600000"); // no ticket comes out: the counter stands still
+            BootWith(i_Board);
+            ArcadeManager.Instance.GiveTickets(9, 0, true);
+            Run(8f);
+
+            Assert.True(ArcadeManager.Instance.FeederHasError());
+            ushort l_Owed1 = 0;
+            ushort l_Owed2 = 0;
+            ArcadeManager.Instance.GetTicketsOwed(ref l_Owed1, ref l_Owed2);
+            Assert.Equal(9, l_Owed1);
+        }
+
         [Fact]
         public void Backups_CoinsAndTicketsOwed_AreRestoredAfterARestart()
         {

@@ -84,6 +84,8 @@ namespace DRAVATRO.Tests
 
             RunUntil(() => State is IntroState, 5f);
             Assert.Null(WindowManager.Instance.GetWindow(WindowID.ID.TutorialPopup));
+            Run(1.5f);
+            Assert.True(IntroState.m_LevelMustReset, "the fade lasts two seconds before the level resets");
             RunUntil(() => State is PlayState, 10f);
             Assert.False(GameplayManager.Instance.IsPaused);
             Assert.Empty(UnityHost.LoggedExceptions);
@@ -183,7 +185,23 @@ namespace DRAVATRO.Tests
             RunUntil(() => Hero.IsDead, 3f);
             RunUntil(() => State is ResultState, 1f);
             Assert.NotNull(WindowManager.Instance.GetWindow(WindowID.ID.ResultWindow));
+
+            // The HUD is gone with the results, and with it its handlers of the game's events.
+            Run(1f);
+            Assert.Null(WindowManager.Instance.GetWindow(WindowID.ID.HUDWindow));
+            Assert.DoesNotContain(Handlers(typeof(GameplayManager), "GameStateChanged", GameplayManager.Instance), h => h.Target is HUDWindow);
+            UnityHost.Reset();  // a scene unloaded during a game, the score manager first: the score event outlives it
+            Boot();
+            GameplayManager.Instance.ResetPlayers();
+            Run(0.1f);
+            Object.Destroy(ScoreManager.Instance.gameObject);
+            UnityHost.RunFrame(FRAME);
+            UnityHost.Reset();
+            Assert.DoesNotContain(Handlers(typeof(ScoreManager), "OnScoreChanged", null), h => h.Target is HUDWindow);
         }
+
+        static System.Delegate[] Handlers(System.Type i_Type, string i_Event, object i_Owner) =>
+            ((System.Delegate)i_Type.GetField(i_Event, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance).GetValue(i_Owner))?.GetInvocationList() ?? new System.Delegate[0];
 
         [Fact]
         public void Generator_BuildsFromThePlayList_RecyclesPassedTiles_AndStopsAfterTheBossTile()

@@ -170,11 +170,15 @@ public class Boss : MonoBehaviour
 
     public void Pool()
     {
-        // Clears the pending hit effect and re-arms the first-hit shortcut so a reused boss starts
-        // fresh.
+        // Clears the pending hit effect, the attacks queued or under way and their effects, and
+        // re-arms the first-hit shortcut so a reused boss starts fresh.
         m_HitFXRequested = false;
         m_HitFXCooldown = -1;
         m_InBossFight = false;
+        m_AttackQueue.Clear();
+        StopAllCoroutines();
+        DRAVATRO.Singleton<UpdateManager>.Instance.UnregisterListener(OnUpdateTargetLane);
+        RemoveAttackFX();
         DRAVATRO.Singleton<PoolManager>.Instance.PoolObject(gameObject);
     }
 

@@ -1165,12 +1165,11 @@ public class BossManager : Singleton<BossManager>
                     // allows for it, counting from index 0. For example, a count of 3 plays index
                     // 0, 1 and 2 before a new trigger is chosen. Resetting m_RumbleIndex to 0
                     // elsewhere always forces a new pick.
-                    if(m_RumbleIndex == 0 || m_RumbleIndex >= m_BossRumbleTriggerIndexCount[m_CurrentRumbleIndex])
+                    // m_CurrentRumbleIndex indexes the shrinking m_BossRumbleTriggerToUse list;
+                    // the count of the trigger it picked is found by its place in the full list.
+                    if(m_RumbleIndex == 0 || m_RumbleIndex >= m_BossRumbleTriggerIndexCount[m_BossRumbleTrigger.IndexOf(m_BossRumbleTriggerToUse[m_CurrentRumbleIndex])])
                     {
                         m_RumbleIndex = 0;
-                        // m_CurrentRumbleIndex indexes the shrinking m_BossRumbleTriggerToUse
-                        // list, and it also indexes the fixed count list. The two only line up
-                        // while nothing has been removed from m_BossRumbleTriggerToUse.
                         m_CurrentRumbleIndex = UnityEngine.Random.Range(0, m_BossRumbleTriggerToUse.Count);
                         m_RumbleToRemove = m_BossRumbleTriggerToUse[m_CurrentRumbleIndex];
                     }

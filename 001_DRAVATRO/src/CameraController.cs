@@ -587,7 +587,7 @@ public class CameraController : Singleton<CameraController>
         if (m_ChaseDelay != -1f)
         {
             m_Target = LevelManager.Instance.Characters[0].transform.position;
-            transform.position = m_OriginRelativePosition = transform.position + m_Target;
+            transform.position = m_OriginRelativePosition + m_Target;
         }
         
         float oldAngle = transform.eulerAngles.y;
@@ -727,8 +727,9 @@ public class CameraController : Singleton<CameraController>
 
     private bool CutSceneTriggerIsBeforeNextCue(CutSceneTrigger i_Trigger)
     {
-        // A trigger counts only if it is still ahead of the origin and closer than the next cue.
-        return Vector3.Dot(Vector3.forward, i_Trigger.transform.position) > 0f && i_Trigger.transform.position.magnitude < m_NextCue.transform.position.magnitude;
+        // A trigger counts only if it is still ahead of the origin and closer than the next cue, if
+        // there is one.
+        return Vector3.Dot(Vector3.forward, i_Trigger.transform.position) > 0f && (m_NextCue == null || i_Trigger.transform.position.magnitude < m_NextCue.transform.position.magnitude);
     }
 
     public void Pause()

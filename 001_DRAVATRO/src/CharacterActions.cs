@@ -30,6 +30,9 @@ public class CharacterActions
                 characterAction = i_Character.Jump;
 				break;
 			case eCharacterActionType.SLIDE:
+			case eCharacterActionType.SLIDE_2:
+			case eCharacterActionType.SLIDE_3:
+			case eCharacterActionType.SLIDE_4:
 				characterAction = i_Character.Slide;
 				break;
 			case eCharacterActionType.WEBSWING_ROLL:

@@ -223,8 +223,10 @@ public class DifficultyInfos : ScriptableObject
             m_GlobalTweaks.m_ScrollAccelerationPerMinute        = i_Copy.m_ScrollAccelerationPerMinute;
             m_GlobalTweaks.m_PreBossAccelerationPerMinute       = i_Copy.m_PreBossAccelerationPerMinute;
             m_GlobalTweaks.m_MaximumSpeed                       = i_Copy.m_MaximumSpeed;
+            m_GlobalTweaks.m_RunningSpeedMultiplier             = i_Copy.m_RunningSpeedMultiplier;
             m_GlobalTweaks.m_FreefallingSpeedMultiplier   = i_Copy.m_FreefallingSpeedMultiplier;
             m_GlobalTweaks.m_WebswingingSpeedMultiplier = i_Copy.m_WebswingingSpeedMultiplier;
+            m_GlobalTweaks.m_BossSpeedMultiplier                = i_Copy.m_BossSpeedMultiplier;
             m_GlobalTweaks.m_RotationSpeedInSeconds             = i_Copy.m_RotationSpeedInSeconds;
             m_GlobalTweaks.m_CharacterMoveSpeedInSeconds        = i_Copy.m_CharacterMoveSpeedInSeconds;
             m_GlobalTweaks.m_CharacterFreefallMoveSpeedInSeconds = i_Copy.m_CharacterFreefallMoveSpeedInSeconds;
@@ -237,6 +239,8 @@ public class DifficultyInfos : ScriptableObject
             m_GlobalTweaks.m_RingFX_100pct_Distance             = i_Copy.m_RingFX_100pct_Distance;
             m_GlobalTweaks.m_BossAttackSlowMotionTimeScale      = i_Copy.m_BossAttackSlowMotionTimeScale;
             m_GlobalTweaks.m_BossAttackSlowMotionLerpSpeed      = i_Copy.m_BossAttackSlowMotionLerpSpeed;
+            m_GlobalTweaks.m_WebswingMaxSpeed                   = i_Copy.m_WebswingMaxSpeed;
+            m_GlobalTweaks.m_WebswingMinSpeed                   = i_Copy.m_WebswingMinSpeed;
         }
 
         /// <summary>

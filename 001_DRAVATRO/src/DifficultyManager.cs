@@ -81,6 +81,11 @@ public class DifficultyManager : Singleton<DifficultyManager>
             GameplayManager.Instance.OnGameStart -= new GameplayManager.GameStartAction(OnGameStart);
             GameplayManager.Instance.OnGameOver  -= new GameplayManager.GameOverAction(OnGameOver);
         }
+
+        if (BossManager.Exists())
+        {
+            BossManager.Instance.UnregisterOnBossDefeated(OnBossDefeated);
+        }
     }
 
     void Update()

@@ -132,7 +132,11 @@ public class Environment : MonoBehaviour, ICameraCollidable
         eType siegeStartSize = ("WebswingSkylineStart" + startSize).ParseToEnum<eType>();
         var go = LoadVisual(siegeStartSize);
         webswingEnvBasePos.z += startSize / 2;
-        go.transform.localPosition = webswingEnvBasePos;
+        // A piece missing from the theme (null) leaves its slot empty.
+        if (go != null)
+        {
+            go.transform.localPosition = webswingEnvBasePos;
+        }
         webswingEnvBasePos.z += startSize / 2;
         endOfLandingDist -= startSize;
 		// Each filter after a pick keeps only the sizes that still fit the remaining budget. The
@@ -147,7 +151,10 @@ public class Environment : MonoBehaviour, ICameraCollidable
 		eType siegeEndSize = ("WebswingSkylineEnd" + endSize).ParseToEnum<eType>();
 		go = LoadVisual(siegeEndSize);
 		webswingEnvBasePos.z += endSize / 2;
-		go.transform.localPosition = webswingEnvBasePos;
+		if (go != null)
+		{
+			go.transform.localPosition = webswingEnvBasePos;
+		}
         LoadVisual(eType.WebswingSkylineBackdrop);
     }
 
@@ -184,7 +191,11 @@ public class Environment : MonoBehaviour, ICameraCollidable
 
 			// Advance by half, place, then advance by half, so each piece is centred in its slot.
 			i_Offset.z += randomSize / 2;
-			visual.transform.localPosition = i_Offset;
+			// A piece missing from the theme (null) leaves its slot empty.
+			if (visual != null)
+			{
+				visual.transform.localPosition = i_Offset;
+			}
 			i_Offset.z += randomSize / 2;
 			i_TotalSize -= randomSize;
 		}

@@ -140,29 +140,9 @@ public class GameplayManager : DRAVATRO.Singleton<GameplayManager>
             WindowManager.Instance.AddWindow(WindowID.ID.AttractModeWindow);
         }
 
-        RaiseGameStateChanged(i_NewState);
-    }
-
-    /// <summary>
-    /// Handlers of destroyed objects (a HUD never unsubscribes) are dropped instead of called.
-    /// </summary>
-    private void RaiseGameStateChanged(GameState i_State)
-    {
-        if (GameStateChanged == null)
+        if (GameStateChanged != null)
         {
-            return;
-        }
-
-        foreach (Action<GameState> l_Handler in GameStateChanged.GetInvocationList())
-        {
-            UnityEngine.Object l_Target = l_Handler.Target as UnityEngine.Object;
-            if ((object)l_Target != null && l_Target == null)
-            {
-                GameStateChanged -= l_Handler;
-                continue;
-            }
-
-            l_Handler(i_State);
+            GameStateChanged(i_NewState);
         }
     }
 

@@ -175,11 +175,6 @@ public class Ghost : MonoBehaviour
             return;
         }
 
-        if (!m_AutomaticTrigger)
-        {
-            PlayTriggerSound(w_CurrentCharacterTapAccuracy);
-        }
-
         CharacterActions.eCharacterActionType w_ActionType = m_CharacterActionType.ParseToEnum<CharacterActions.eCharacterActionType>();
         m_CollidedCharacter.TriggerAction = CharacterActions.PickCharacterAction(m_CollidedCharacter, w_ActionType);
 
@@ -198,6 +193,11 @@ public class Ghost : MonoBehaviour
             {
                 Obstacle.HandleCharacterAction(w_ActionType);
             }
+        }
+        else
+        {
+            // ActivateTrigger plays the sound when the action is attempted.
+            PlayTriggerSound(w_CurrentCharacterTapAccuracy);
         }
 
         m_CollidedCharacter.AttemptAction(w_AttemptAction, m_AutomaticTrigger);

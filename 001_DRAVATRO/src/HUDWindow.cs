@@ -73,8 +73,8 @@ public class HUDWindow : BaseWindow {
     #region Delegate Callback's
 
     /// <summary>
-    /// Each unregister is guarded by Exists so teardown order at scene unload does not recreate or
-    /// touch a destroyed singleton.
+    /// Each unregister from a manager is guarded by Exists so teardown order at scene unload does
+    /// not recreate or touch a destroyed singleton; the score event is static and outlives them.
     /// </summary>
     void OnDestroy()
     {
@@ -88,9 +88,11 @@ public class HUDWindow : BaseWindow {
             Singleton<OperatorMenu>.Instance.UnregisterOperatorPopupClose(OnOperatorClosed);
         }
 
-        if (Singleton<ScoreManager>.Exists())
+        ScoreManager.OnScoreChanged -= UpdateScore;
+
+        if (Singleton<GameplayManager>.Exists())
         {
-            ScoreManager.OnScoreChanged -= UpdateScore;
+            GameplayManager.Instance.GameStateChanged -= OnGameStateChanged;
         }
     }
 

@@ -48,8 +48,9 @@ public class IntroState : GameState
     {
         if(m_LevelMustReset)
         {
-            // Gives the fade about 2 of the 3 seconds. The reset returns early so it runs in its
-            // own frame, and the remaining second is counted down before the cutscene starts.
+            // Gives the fade about 2 of the 3 seconds. Each frame returns early until then, so the
+            // reset runs in its own frame, and the remaining second is counted down before the
+            // cutscene starts.
             if((m_LoadingTime -= Time.deltaTime) <= 1)
             {
                 m_LevelMustReset = false;
@@ -57,14 +58,13 @@ public class IntroState : GameState
                 CameraController.Instance.Camera.clearFlags = CameraClearFlags.Skybox;
                 CameraController.Instance.SetGameplayProfile();
                 GameplayManager.Instance.Reset(false);
-                return;
             }
+            return;
         }
 
         if (!m_AnimStarted)
         {
-            // On the reset frame both decrements run before returning, so the second countdown
-            // starts from slightly under 1.
+            // The countdown goes on from at most 1 after the reset frame.
             if((m_LoadingTime -= Time.deltaTime) <= 0)
             {
                 StartIntroAnim();

@@ -508,8 +508,8 @@ public class KaboomAdrioFx : Singleton<KaboomAdrioFx>
     // get the current tickets still to be given
     public void GetCurrentTicketsOwed(ref UInt16 i_ticket)
     {
-        // get the tickets still being fed to the player
-        i_ticket = (UInt16)(m_ticketEndPointer - m_ticketCounter);
+        // get the tickets still being fed to the player; a counter past the target owes none
+        i_ticket = (UInt16)(m_ticketEndPointer >= m_ticketCounter ? m_ticketEndPointer - m_ticketCounter : 0);
 
         // added with the left over stuff
         UInt16 leftOver = (UInt16)(m_ticketGive - m_ticketGiven);
@@ -603,9 +603,10 @@ public class KaboomAdrioFx : Singleton<KaboomAdrioFx>
                     }
                     else if (bFeederError)
                     {
-                        // ResetTicketFeeder clears mb_FeederError, so the error flags must be set
-                        // after it, not before.
-                        ResetTicketFeeder();
+                        // A partial reset: the tickets still owed and the board's target are kept.
+                        // It clears mb_FeederError, so the error flags must be set after it, not
+                        // before.
+                        ResetTicketFeeder(false);
                         mb_FeederError = true;
                         mb_OnFeederErrorEvent = true;
                     }

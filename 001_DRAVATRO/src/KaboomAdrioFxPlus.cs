@@ -443,8 +443,8 @@ public class KaboomAdrioFxPlus : Singleton<KaboomAdrioFxPlus>
     public void GetCurrentTicketsOwed(ref UInt16 i_ticket)
     {
         // This is the remainder of the current send plus the units not yet sent, converted to
-        // tickets.
-        i_ticket = (UInt16)(m_ticketEndPointer - m_ticketCounter);
+        // tickets. A counter past the target leaves no remainder.
+        i_ticket = (UInt16)(m_ticketEndPointer >= m_ticketCounter ? m_ticketEndPointer - m_ticketCounter : 0);
         UInt16 ui16_giveLeft = (UInt16)(m_ticketGive - m_ticketGiven);
         UInt16 ui16_TicketPerCredits = GetTicketValue();
         ui16_giveLeft /= ui16_TicketPerCredits;
@@ -522,9 +522,9 @@ public class KaboomAdrioFxPlus : Singleton<KaboomAdrioFxPlus>
                     }
                     else if (b_FeederError == true)
                     {
-                        // A full reset also zeroes all ticket totals. That is why the error flags
-                        // are set after it.
-                        ResetTicketFeeder();
+                        // A partial reset keeps the ticket totals and the board's target. It clears
+                        // the error flags, which is why they are set after it.
+                        ResetTicketFeeder(false);
                         mb_FeederError = true;
                         mb_OnFeederErrorEvent = true;
                     }

@@ -442,9 +442,8 @@ public class KaboomManager : DRAVATRO.Singleton<KaboomManager>
     //-----------------------------------------------------------------------
     public void RegisterOnObjectEventCallback(OnObjectEvent ao_Event)
     {
-        // Object events can only be subscribed on the Plus board, even though the two-feeder board
-        // also raises them through Start.
-        if (m_KaboomAdrioFxPlus)
+        // Object events are raised by the Plus and the two-feeder boards.
+        if (m_KaboomAdrioFxPlus || m_KaboomAdrioFxPlusTwoFeeders != null)
         {
             m_OnObjectEvent += ao_Event;
         }
@@ -453,7 +452,7 @@ public class KaboomManager : DRAVATRO.Singleton<KaboomManager>
     //-----------------------------------------------------------------------
     public void UnregisterOnObjectEventCallback(OnObjectEvent ao_Event)
     {
-        if (m_KaboomAdrioFxPlus)
+        if (m_KaboomAdrioFxPlus || m_KaboomAdrioFxPlusTwoFeeders != null)
         {
             m_OnObjectEvent -= ao_Event;
         }

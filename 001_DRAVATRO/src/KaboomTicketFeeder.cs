@@ -195,11 +195,12 @@ internal class KaboomTicketFeeder
     }
 
     /// <summary>
-    /// The rest of the current send plus the whole tickets not yet sent.
+    /// The rest of the current send (none once the counter is past the target) plus the whole
+    /// tickets not yet sent.
     /// </summary>
     public void GetCurrentTicketsOwed(ref UInt16 i_ticket, UInt16 i_TicketValue)
     {
-        i_ticket = (UInt16)(m_ticketEndPointer - m_ticketCounter);
+        i_ticket = (UInt16)(m_ticketEndPointer >= m_ticketCounter ? m_ticketEndPointer - m_ticketCounter : 0);
         UInt16 ui16_giveLeft = (UInt16)(m_ticketGive - m_ticketGiven);
         ui16_giveLeft /= i_TicketValue;
         i_ticket += ui16_giveLeft;
@@ -383,8 +384,9 @@ internal class KaboomTicketFeeder
         }
         else if (i_FeederError == true)
         {
-            // A full reset clears the error flags, so they are set after it.
-            ResetTicketFeeder(true);
+            // A partial reset keeps the tickets owed and clears the error flags, so they are set
+            // after it.
+            ResetTicketFeeder(false);
             mb_FeederError = true;
             mb_OnFeederErrorEvent = true;
         }

@@ -94,9 +94,8 @@ public class LEDAnimation : ScriptableObject
                     // source.
                     m_LEDAnimation.Add(new LEDAnimationSequence(0));
                 }
-                // This loop still reads the source sequence, so a null entry throws here even
-                // though an empty one was added above.
-                for (int j = 0; j < i_Animation.m_LEDAnimation[i].m_LEDAnimationSequence.Count; ++j)
+                // Bounded by the copy, so an entry left empty above copies nothing.
+                for (int j = 0; j < m_LEDAnimation[i].m_LEDAnimationSequence.Count; ++j)
                 {
                     m_LEDAnimation[i].m_LEDAnimationSequence[j] = i_Animation.m_LEDAnimation[i].m_LEDAnimationSequence[j];
                     m_LEDAnimation[i].m_LedAnimationSequenceByte[j * 3] = (byte) (i_Animation.m_LEDAnimation[i].m_LEDAnimationSequence[j].r * 255f);

@@ -76,7 +76,7 @@ public class LEDAnimationChannel : MonoBehaviour
                             // to the next one.
                             m_Timer = m_CurrentEvent.m_Animation.m_DelayBetweenKeyFrame;
                             m_CurrentEvent = m_Event.m_EventsData[m_CurrentEventIndex];
-                            if (m_CurrentEvent != null)
+                            if (m_CurrentEvent != null && m_CurrentEvent.m_Animation != null)
                             {
                                 m_Animating = true;
                                 m_LoopingAmount = m_CurrentEvent.m_LoopingAmount;
@@ -84,8 +84,8 @@ public class LEDAnimationChannel : MonoBehaviour
                             }
                             else
                             {
-                                // A null event entry stops the channel without calling the done
-                                // callback.
+                                // A null event entry, or one without an animation, stops the
+                                // channel without calling the done callback.
                                 m_Animating = false;
                                 enabled = false;
                             }

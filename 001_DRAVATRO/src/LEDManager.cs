@@ -77,6 +77,7 @@ public class LEDManager : Singleton<LEDManager>
         base.Awake();
         // Started in Awake, before Start has opened a port, so frames queued early are dropped by
         // the worker while m_LEDController is still null.
+        m_StopThread = false;
         m_LedThread = new Thread(this.StartThread);
         m_LedThread.Start();
     }
@@ -123,13 +124,23 @@ public class LEDManager : Singleton<LEDManager>
 
     public override void OnDestroy()
     {
-        // Makes the worker clear the queue and exit on its next pass, which can happen before the
-        // frames TurnOffLED queues next are sent.
-        m_StopThread = true;
+        // The frames still queued are dropped for the off frames, which the worker sends before
+        // it exits; the controller is closed only once it has.
+        lock (m_LockQueue)
+        {
+            m_LedQueue.Clear();
+        }
 
         if(m_LEDController != null)
         {
             TurnOffLED();
+        }
+
+        m_StopThread = true;
+        m_LedThread.Join();
+
+        if(m_LEDController != null)
+        {
             m_LEDController.Close();
             m_LEDController = null;
         }
@@ -184,17 +195,15 @@ public class LEDManager : Singleton<LEDManager>
     private void StartThread()
     {
         // The queue count is read under the lock, but the sleep happens outside it so producers
-        // are not blocked for the 4 ms wait.
+        // are not blocked for the 4 ms wait. Once stopped, it exits when the queue is empty.
         bool skip = true;
-        m_StopThread = false;
         while (true)
         {
             lock (m_LockQueue)
             {
                 skip = m_LedQueue.Count == 0;
-                if(m_StopThread)
+                if(m_StopThread && skip)
                 {
-                    m_LedQueue.Clear();
                     break;
                 }
             }
@@ -271,7 +280,8 @@ public class LEDManager : Singleton<LEDManager>
                 m_ChannelEvent[i_Channel][0].PauseChannel(i_Channel, true);
             }
 
-            if (m_ChannelEvent[i_Channel][1] != null)
+            // A handler linking the same channel twice only replaces its own older channel.
+            if (m_ChannelEvent[i_Channel][1] != null && m_ChannelEvent[i_Channel][1] != i_Handler)
             {
                 m_ChannelEvent[i_Channel][1].EndEvent();
             }
@@ -279,8 +289,9 @@ public class LEDManager : Singleton<LEDManager>
         }
         else
         {
-            // First registration always goes in slot 0, even for a foreground handler.
-            m_ChannelEvent.Add(i_Channel, new LEDEventHandler[2] { i_Handler, null });
+            // The first registration goes in the handler's own slot too.
+            m_ChannelEvent.Add(i_Channel, new LEDEventHandler[2]);
+            m_ChannelEvent[i_Channel][i_Handler.IsBackground ? 0 : 1] = i_Handler;
         }
     }
 
@@ -288,10 +299,9 @@ public class LEDManager : Singleton<LEDManager>
     {
         if (i_Handler != null && m_ChannelEvent.ContainsKey(i_Channel))
         {
-            if (!i_Handler.IsBackground)
+            if (!i_Handler.IsBackground && m_ChannelEvent[i_Channel][0] != null)
             {
-                // When a foreground event leaves, the background on that channel resumes; this
-                // assumes slot 0 is not null.
+                // When a foreground event leaves, the background on that channel, if any, resumes.
                 m_ChannelEvent[i_Channel][0].PauseEvent(false);
             }
             m_ChannelEvent[i_Channel][i_Handler.IsBackground ? 0 : 1] = null;

@@ -40,9 +40,8 @@ public class LaserPod : MonoBehaviour {
 			
 			if( !m_IN ) {
 
-				// Only fires when the pod faces exactly opposite the character; the exact -1
-				// compare means any small tilt skips it.
-				if( Vector3.Dot( -transform.forward, GetAnyCharacter().transform.forward ) == -1 ) {
+				// Only fires when the pod faces opposite the character, to within rounding.
+				if( Vector3.Dot( -transform.forward, GetAnyCharacter().transform.forward ).ApproximateTo( -1f, 0.0001f ) ) {
 
 					if( transform.position.z <= m_Distance ) {
 
@@ -54,11 +53,11 @@ public class LaserPod : MonoBehaviour {
 							m_OUT = false;
 							m_Animator.SetTrigger( "IN" );
 							Singleton<AudioManager>.Instance.Play( AudioID_Global.obj_beam_spawn );
-							// Stop before the conditional replay so the loop restarts cleanly when
-							// the first pod opens.
-							Singleton<AudioManager>.Instance.Stop( AudioID_Global.obj_beam_idle_loop );
 
 							if( m_OpenPodCount <= 0 ) {
+								// Stopped before the replay so the loop restarts cleanly when the
+								// first pod opens.
+								Singleton<AudioManager>.Instance.Stop( AudioID_Global.obj_beam_idle_loop );
 								Singleton<AudioManager>.Instance.Play( AudioID_Global.obj_beam_idle_loop );
 							}
 							
@@ -68,9 +67,10 @@ public class LaserPod : MonoBehaviour {
 				}
 			}
 
-			if( !m_OUT ) {
+			// Only an open pod closes, so the count never drops for a pod that never opened.
+			if( m_IN && !m_OUT ) {
 				
-				if( Vector3.Dot( -transform.forward, GetAnyCharacter().transform.forward ) == -1 ) {
+				if( Vector3.Dot( -transform.forward, GetAnyCharacter().transform.forward ).ApproximateTo( -1f, 0.0001f ) ) {
 
 					if( transform.position.z <= -1 ) {
 
@@ -113,10 +113,14 @@ public class LaserPod : MonoBehaviour {
 
 	private void Reset() {
 		
-		// Resetting any single pod zeroes the shared count and stops the loop for all pods.
-		m_OpenPodCount = 0;
+		// An open pod gives back its place in the shared count; the loop stops with the last one.
+		if( m_IN ) {
+
+			m_IN = false;
+			m_OpenPodCount--;
+		}
 		
-		if( Singleton<AudioManager>.Exists() ) {
+		if( m_OpenPodCount <= 0 && Singleton<AudioManager>.Exists() ) {
 				
 			Singleton<AudioManager>.Instance.Stop( AudioID_Global.obj_beam_idle_loop );
 		}

@@ -214,9 +214,9 @@ public class LevelGenerator : Singleton<LevelGenerator> {
 		}
 
 		List<LevelPlayList.Wrapper> preBossList = PreBossList;
-		// Counts up to TargetDifficulty pre-boss tiles, though generation can spawn one more
-		// because its check is inclusive.
-		for( int i = 0, n = Mathf.Min( preBossList.Count, TargetDifficulty ); i < n; i++ ) {
+		// Counts the TargetDifficulty + 1 pre-boss tiles that generation spawns, as its check is
+		// inclusive.
+		for( int i = 0, n = Mathf.Min( preBossList.Count, TargetDifficulty + 1 ); i < n; i++ ) {
 			
 			distance += GetTileDistance( preBossList[i][0] );
 		}
@@ -442,7 +442,7 @@ public class LevelGenerator : Singleton<LevelGenerator> {
 
 			i_NewTile.transform.rotation = GetPreviousTileRotation( i_NewTile );
 			// Places the new tile so its exit link meets the existing tile's entry link.
-			Vector3 offset = i_NewTile.transform.position + i_NewTile.m_NextTileLink.position;
+			Vector3 offset = i_NewTile.m_NextTileLink.position - i_NewTile.transform.position;
 			i_NewTile.transform.position = i_Tile.m_PreviousTileLink.position - offset;
 		} else {
 

@@ -494,6 +494,11 @@ public class LevelManager : Singleton<LevelManager>
         PreBossActivated = false;
 
         BossAttackSlowMotionIsActive = m_HadBossAttackSlowMotion = false;
+        // A slow motion under way when the level resets ends with it.
+        UpdateManager.Instance.UnregisterListener(OnUpdateApplyBossAttackSlowMotion);
+        UpdateManager.Instance.UnregisterListener(OnUpdateCancelBossAttackSlowMotion);
+        Time.timeScale = 1.0f;
+        AudioManager.Instance.RefreshTimeScale();
     }
 
     public float GetScrollDistance()
@@ -559,16 +564,19 @@ public class LevelManager : Singleton<LevelManager>
             case ePlayMode.RUN:
                 AudioManager.Instance.Stop(AudioID_Global.amb_freefall);
                 AudioManager.Instance.Stop(AudioID_Global.amb_webswing);
+                AudioManager.Instance.Stop(AudioID_Global.amb_boss);
                 if (!AudioManager.Instance.IsPlaying(AudioID_Global.amb_run))
                     AudioManager.Instance.Play(AudioID_Global.amb_run);
                 break;
             case ePlayMode.WEBSWING:
                 AudioManager.Instance.Stop(AudioID_Global.amb_run);
+                AudioManager.Instance.Stop(AudioID_Global.amb_freefall);
                 if (!AudioManager.Instance.IsPlaying(AudioID_Global.amb_webswing))
                     AudioManager.Instance.Play(AudioID_Global.amb_webswing);
                 break;
             case ePlayMode.FREEFALL:
                 AudioManager.Instance.Stop(AudioID_Global.amb_run);
+                AudioManager.Instance.Stop(AudioID_Global.amb_webswing);
                 if (!AudioManager.Instance.IsPlaying(AudioID_Global.amb_freefall))
                     AudioManager.Instance.Play(AudioID_Global.amb_freefall);
                 break;

@@ -166,10 +166,11 @@ public class Obstacle : MonoBehaviour, ICameraCollidable
 			GameObject tGhostObject;
 			Vector3 tWorldRotation = transform.localEulerAngles;
 
-			if (m_BossAttackObstacle)
+			if (m_BossAttackObstacle && !m_BossAttackDone)
 			{
-                // The touch radius override doubles as a multiplier on the boss attack delay here.
-                Invoke("RequestBossAttack", BossManager.Instance.GetAttackDelay() * m_TouchRadiusOverride); // Give time for the character to reach tile
+                // The touch radius override doubles as a multiplier on the boss attack delay here;
+                // left unset (negative), the delay is taken as it is.
+                Invoke("RequestBossAttack", BossManager.Instance.GetAttackDelay() * (m_TouchRadiusOverride < 0 ? 1f : m_TouchRadiusOverride)); // Give time for the character to reach tile
             }
 
             switch (Tile.m_PlayMode)

@@ -65,9 +65,7 @@ public class ObstacleManager : Singleton<ObstacleManager>
         for (int i = 0; i < m_DualObstaclePossibilities.Count; ++i)
         {
             ObstaclePossibilities obstacleposs = m_DualObstaclePossibilities[i];
-            // Matches when either action matches, not both, so list order decides which entry is
-            // returned.
-            if (action1 == obstacleposs.m_ActionTypeOne || action2 == obstacleposs.m_ActionTypeTwo)
+            if (action1 == obstacleposs.m_ActionTypeOne && action2 == obstacleposs.m_ActionTypeTwo)
             {
                 return obstacleposs.m_ObstacleTypes;
             }

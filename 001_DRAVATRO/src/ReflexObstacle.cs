@@ -54,7 +54,11 @@ public class ReflexObstacle : Obstacle
     public override void Reset()
     {
         m_MovingObstacle = false;
-        iTween.Stop(Enemy.gameObject);
+        // No enemy visual may have been loaded, as in ShowObstacle.
+        if (Enemy != null)
+        {
+            iTween.Stop(Enemy.gameObject);
+        }
 
         if (UpdateManager.Exists())
         {
@@ -97,7 +101,8 @@ public class ReflexObstacle : Obstacle
     {
         for (int tPointIndex = Constants.FIRST_INDEX; tPointIndex < m_MovementPathPositions.Length; tPointIndex++)
         {
-            Transform tTransform = new GameObject().transform;
+            // The points made at the first show are moved for the next ones.
+            Transform tTransform = m_MovementPath[tPointIndex] != null ? m_MovementPath[tPointIndex] : new GameObject().transform;
             tTransform.SetParent(transform);
             tTransform.position = Enemy.transform.position + m_MovementPathPositions[tPointIndex];
             m_MovementPath[tPointIndex] = tTransform;

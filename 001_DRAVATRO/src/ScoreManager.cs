@@ -322,8 +322,9 @@ public class ScoreManager : Singleton<ScoreManager>
         int roundScaledScore = Mathf.RoundToInt(scaledScore);
 
         // Scales the raw score by how much rounding moved the scaled value. For example, 13 at 0.4
-        // gives 5.2, which rounds to 5, and 5 / 5.2 * 13 = 12.5.
-        float scoreConverted = (roundScaledScore / scaledScore) * i_ScoreValue;
+        // gives 5.2, which rounds to 5, and 5 / 5.2 * 13 = 12.5. A scaled value of 0 was not
+        // moved.
+        float scoreConverted = scaledScore == 0f ? i_ScoreValue : (roundScaledScore / scaledScore) * i_ScoreValue;
 
         if (Singleton<OperatorMenu>.Instance.TicketValue == 2 && Mathf.FloorToInt(scoreConverted) % 2 == 1)
         {
@@ -470,7 +471,8 @@ public class ScoreManager : Singleton<ScoreManager>
             index = list.Count / 100;
         }
 
-        return index;
+        // An average of 1 would point past the lowest score.
+        return Mathf.Min(index, list.Count - 1);
     }
 
     // call to on game start
@@ -760,8 +762,9 @@ public class ScoreManager : Singleton<ScoreManager>
         // Check if one of the players beat a highscore
         for (int i = 0; i < ScoreManager.Instance.m_ScoreInfos.Count; ++i)
         {
-            if (ScoreManager.Instance.m_ScoreInfos[i].UnScaledScore > AllTimeHighscore || 
-                ScoreManager.Instance.m_ScoreInfos[i].UnScaledScore > TodayHighscore)
+            // Raw scores against the raw highscores, as SetHighscore stores them.
+            if (ScoreManager.Instance.m_ScoreInfos[i].UnScaledScore > m_AllTimeHighscore || 
+                ScoreManager.Instance.m_ScoreInfos[i].UnScaledScore > m_TodayHighscore)
             {
                 scoreInfo = ScoreManager.Instance.m_ScoreInfos[i];
                 if (highScoreInfo == null || scoreInfo.UnScaledScore > highScoreInfo.UnScaledScore)

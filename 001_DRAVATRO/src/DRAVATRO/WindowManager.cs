@@ -367,7 +367,8 @@ namespace DRAVATRO
             windowInfo.m_Window = i_Obj.GetComponent<BaseWindow>();
             windowInfo.m_Transform = i_Obj.GetComponent<RectTransform>();
             windowInfo.m_ID = i_ID;
-            windowInfo.m_Layer = windowInfo.m_Window.GetLayer();
+            // A layer of -1 (the id overload) keeps the prefab's own layer.
+            windowInfo.m_Layer = i_Layer == -1 ? windowInfo.m_Window.GetLayer() : i_Layer;
             // Real time is unaffected by timeScale, so it orders windows with equal layers even
             // while the game is paused.
             windowInfo.m_TimeCreated = Time.realtimeSinceStartup;

@@ -111,7 +111,7 @@ public class KaboomAdrioFxPlusDll
     private enum KaboomSteeringInfoFlagsValues : uint
     {
         SteeringInitSucceed = 0x1,
-        InitCompleted = 0x4,
+        InitCompleted = 0x2,
         CrossOrigine = 0x4,
     };
 

@@ -194,9 +194,10 @@ namespace DRAVATRO.Animations
         {
             for (int i = m_CurrentAnims.Count - 1; i >= 0; i--)
             {
-                // Stopped or Ended entries have had their one frame to fire ExitState or EndAnim,
-                // so they are dropped.
-                if (m_CurrentAnims[i].m_State == StateInfo.State.Stopped || m_CurrentAnims[i].m_State == StateInfo.State.Ended)
+                // Stopped entries have had their one frame to fire ExitState, and Ended ones theirs
+                // to fire EndAnim, so they are dropped; an Ended state still playing (a non-looping
+                // state held on its last frame) is kept, so it is not entered and ended again.
+                if (m_CurrentAnims[i].m_State == StateInfo.State.Stopped || (m_CurrentAnims[i].m_State == StateInfo.State.Ended && m_CurrentAnims[i].m_Hash != i_CurrentHash && m_CurrentAnims[i].m_Hash != i_NextHash))
                 {
                     m_CurrentAnims.RemoveAt(i);
                 }
