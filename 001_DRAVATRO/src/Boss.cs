@@ -171,12 +171,12 @@ public class Boss : MonoBehaviour
     public void Pool()
     {
         // Clears the pending hit effect, the attacks queued or under way and their effects, and
-        // re-arms the first-hit shortcut so a reused boss starts fresh.
+        // re-arms the first-hit shortcut so a reused boss starts fresh. A shot still waiting on
+        // its delay goes with the deactivation of the pooled object.
         m_HitFXRequested = false;
         m_HitFXCooldown = -1;
         m_InBossFight = false;
         m_AttackQueue.Clear();
-        StopAllCoroutines();
         DRAVATRO.Singleton<UpdateManager>.Instance.UnregisterListener(OnUpdateTargetLane);
         RemoveAttackFX();
         DRAVATRO.Singleton<PoolManager>.Instance.PoolObject(gameObject);
