@@ -82,7 +82,7 @@ namespace LedControllerLib
                     LedProtocolTypes.RgbCtrlRxComMsgTy info_packet = LedProtocolTypes.InitRGBPacket();
                     info_packet.Payload.PassThruCmd.RgbStripInfo = LedProtocolTypes.InitRGBStrip(nb_strips);
                     info_packet.Header.un16PayloadLength = GetPayloadLength(info_packet.Payload);
-                    ReadCommmand(info_packet);
+                    ReadCommand(info_packet);
                 }
                 catch (Exception ex)
                 {
@@ -105,12 +105,12 @@ namespace LedControllerLib
            return payload_length;
        }
 
-       public bool ReadCommmand(LedProtocolTypes.RgbCtrlRxComMsgTy msg)
+       public bool ReadCommand(LedProtocolTypes.RgbCtrlRxComMsgTy msg)
        {
            byte[] cmd = LedProtocolTypes.Marshal_RgbCtrlRxComMsgTy(msg);
            byte[] resp = new byte[255]; // Arbitrary size
            // With verbose true this returns true or throws, never false.
-           return ReadCommand(resp, cmd, 255, 1000, true);
+           return ReadCommand(resp, cmd, resp.Length, 1000, true);
        }
    }
 
@@ -133,7 +133,7 @@ namespace LedControllerLib
             info_packet.Payload.PassThruCmd.RgbStripInfo[0].un8StripIdx = (byte)channel;
             info_packet.Payload.PassThruCmd.RgbStripInfo[0].un8Pixel = pixels;
             info_packet.Header.un16PayloadLength = GetPayloadLength(info_packet.Payload);
-            ReadCommmand(info_packet);
+            ReadCommand(info_packet);
        }
 
        /// <summary>
@@ -145,7 +145,7 @@ namespace LedControllerLib
            LedProtocolTypes.RgbCtrlRxComMsgTy info_packet = LedProtocolTypes.InitRGBPacket();
            info_packet.Payload.PassThruCmd.RgbStripInfo = channels;
            info_packet.Header.un16PayloadLength = GetPayloadLength(info_packet.Payload);
-           ReadCommmand(info_packet);
+           ReadCommand(info_packet);
        }
    }
 }
