@@ -46,7 +46,7 @@ public class KaboomAdrioFxPlusFourFeeders : KaboomAdrioFxPlusFeedersBoard
         KaboomAdrioFxPlusFourFeedersDll.AdrioEventMaskTy_marshal l_EventMask = new KaboomAdrioFxPlusFourFeedersDll.AdrioEventMaskTy_marshal();
         l_EventMask.OperatorKeypadEvent = true;
         l_EventMask.CoinEvent = true;
-        if ((KaboomAdrioFxPlusFourFeedersDll.SetEventMaskAdrio5(l_EventMask.get_AdrioRstTicketFeederCntTy()) != KaboomAdrioFxPlusFourFeedersDll.KABOOM_DLL_ERROR.NO_ERROR) || (ResetCoins() == false))
+        if ((KaboomAdrioFxPlusFourFeedersDll.SetEventMaskAdrio5(l_EventMask.get_AdrioEventMaskTy()) != KaboomAdrioFxPlusFourFeedersDll.KABOOM_DLL_ERROR.NO_ERROR) || (ResetCoins() == false))
         {
             KaboomAdrioFxPlusFourFeedersDll.CloseLib();
             return false;

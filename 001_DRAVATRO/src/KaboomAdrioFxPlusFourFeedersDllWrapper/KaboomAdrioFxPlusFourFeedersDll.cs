@@ -281,19 +281,19 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
                 retVal.un16AllFeeder = 0;
                 if (this.TicketFeeder1)
                 {
-                    retVal.un16AllFeeder = (UInt16)(retVal.un16AllFeeder + (UInt16)TckFeeder1Flag);
+                    retVal.un16AllFeeder = (UInt16)(retVal.un16AllFeeder + TckFeeder1Flag);
                 }
                 if (this.TicketFeeder2)
                 {
-                    retVal.un16AllFeeder = (UInt16)(retVal.un16AllFeeder + (UInt16)TckFeeder2Flag);
+                    retVal.un16AllFeeder = (UInt16)(retVal.un16AllFeeder + TckFeeder2Flag);
                 }
                 if (this.TicketFeeder3)
                 {
-                    retVal.un16AllFeeder = (UInt16)(retVal.un16AllFeeder + (UInt16)TckFeeder3Flag);
+                    retVal.un16AllFeeder = (UInt16)(retVal.un16AllFeeder + TckFeeder3Flag);
                 }
                 if (this.TicketFeeder4)
                 {
-                    retVal.un16AllFeeder = (UInt16)(retVal.un16AllFeeder + (UInt16)TckFeeder4Flag);
+                    retVal.un16AllFeeder = (UInt16)(retVal.un16AllFeeder + TckFeeder4Flag);
                 }
 
                 return retVal;
@@ -547,35 +547,35 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
                 retVal.un16AllButton = 0;
                 if (this.Player1Button1)
                 {
-                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + (UInt16)Player1Button1Flag);
+                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + Player1Button1Flag);
                 }
                 if (this.Player1Button2)
                 {
-                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + (UInt16)Player1Button2Flag);
+                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + Player1Button2Flag);
                 }
                 if (this.Player2Button1)
                 {
-                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + (UInt16)Player2Button1Flag);
+                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + Player2Button1Flag);
                 }
                 if (this.Player2Button2)
                 {
-                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + (UInt16)Player2Button2Flag);
+                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + Player2Button2Flag);
                 }
                 if (this.Player3Button1)
                 {
-                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + (UInt16)Player3Button1Flag);
+                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + Player3Button1Flag);
                 }
                 if (this.Player3Button2)
                 {
-                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + (UInt16)Player3Button2Flag);
+                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + Player3Button2Flag);
                 }
                 if (this.Player4Button1)
                 {
-                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + (UInt16)Player4Button1Flag);
+                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + Player4Button1Flag);
                 }
                 if (this.Player4Button2)
                 {
-                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + (UInt16)Player4Button2Flag);
+                    retVal.un16AllButton = (UInt16)(retVal.un16AllButton + Player4Button2Flag);
                 }
 
                 return retVal;
@@ -645,19 +645,19 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
                 retVal.un16AllLight = 0;
                 if (this.Player1Light)
                 {
-                    retVal.un16AllLight = (UInt16)(retVal.un16AllLight + (UInt16)Player1LightFlag);
+                    retVal.un16AllLight = (UInt16)(retVal.un16AllLight + Player1LightFlag);
                 }
                 if (this.Player2Light)
                 {
-                    retVal.un16AllLight = (UInt16)(retVal.un16AllLight + (UInt16)Player2LightFlag);
+                    retVal.un16AllLight = (UInt16)(retVal.un16AllLight + Player2LightFlag);
                 }
                 if (this.Player3Light)
                 {
-                    retVal.un16AllLight = (UInt16)(retVal.un16AllLight + (UInt16)Player3LightFlag);
+                    retVal.un16AllLight = (UInt16)(retVal.un16AllLight + Player3LightFlag);
                 }
                 if (this.Player4Light)
                 {
-                    retVal.un16AllLight = (UInt16)(retVal.un16AllLight + (UInt16)Player4LightFlag);
+                    retVal.un16AllLight = (UInt16)(retVal.un16AllLight + Player4LightFlag);
                 }
 
                 return retVal;
@@ -793,35 +793,35 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
                 retVal.un16AllDoor = 0;
                 if (this.Door1In1)
                 {
-                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + (UInt16)Door1In1Flag);
+                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + Door1In1Flag);
                 }
                 if (this.Door1In2)
                 {
-                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + (UInt16)Door1In2Flag);
+                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + Door1In2Flag);
                 }
                 if (this.Door2In1)
                 {
-                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + (UInt16)Door2In1Flag);
+                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + Door2In1Flag);
                 }
                 if (this.Door2In2)
                 {
-                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + (UInt16)Door2In2Flag);
+                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + Door2In2Flag);
                 }
                 if (this.Door3In1)
                 {
-                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + (UInt16)Door3In1Flag);
+                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + Door3In1Flag);
                 }
                 if (this.Door3In2)
                 {
-                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + (UInt16)Door3In2Flag);
+                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + Door3In2Flag);
                 }
                 if (this.Door4In1)
                 {
-                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + (UInt16)Door4In1Flag);
+                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + Door4In1Flag);
                 }
                 if (this.Door4In2)
                 {
-                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + (UInt16)Door4In2Flag);
+                    retVal.un16AllDoor = (UInt16)(retVal.un16AllDoor + Door4In2Flag);
                 }
 
                 return retVal;
@@ -1042,29 +1042,28 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
             }
 
             /// <summary>
-            /// This builds an event mask, not a feeder reset, whatever the method name says. The
-            /// bits add as an OR. For example, keypad plus user buttons gives 0x1 + 0x8 = 0x9, and
-            /// all four give 0xF.
+            /// The bits add as an OR. For example, keypad plus user buttons gives 0x1 + 0x8 = 0x9,
+            /// and all four give 0xF.
             /// </summary>
-            public KaboomAdrioFxPlusFourFeedersDll.AdrioEventMaskTy get_AdrioRstTicketFeederCntTy()
+            public KaboomAdrioFxPlusFourFeedersDll.AdrioEventMaskTy get_AdrioEventMaskTy()
             {
                 KaboomAdrioFxPlusFourFeedersDll.AdrioEventMaskTy retVal = new KaboomAdrioFxPlusFourFeedersDll.AdrioEventMaskTy();
                 retVal.un16EventMask = 0;
                 if (this.OperatorKeypadEvent)
                 {
-                    retVal.un16EventMask = (UInt16)(retVal.un16EventMask + (UInt16)OperatorKeypadEventMaskFlag);
+                    retVal.un16EventMask = (UInt16)(retVal.un16EventMask + OperatorKeypadEventMaskFlag);
                 }
                 if (this.CoinEvent)
                 {
-                    retVal.un16EventMask = (UInt16)(retVal.un16EventMask + (UInt16)CoinEventMaskFlag);
+                    retVal.un16EventMask = (UInt16)(retVal.un16EventMask + CoinEventMaskFlag);
                 }
                 if (this.TicketEvent)
                 {
-                    retVal.un16EventMask = (UInt16)(retVal.un16EventMask + (UInt16)TicketEventMaskFlag);
+                    retVal.un16EventMask = (UInt16)(retVal.un16EventMask + TicketEventMaskFlag);
                 }
                 if (this.UserButtonEvent)
                 {
-                    retVal.un16EventMask = (UInt16)(retVal.un16EventMask + (UInt16)UserButtonEventMaskFlag);
+                    retVal.un16EventMask = (UInt16)(retVal.un16EventMask + UserButtonEventMaskFlag);
                 }
 
                 return retVal;
@@ -1348,7 +1347,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
           * Return Value:
           * 		Return true if a target version error has been detected.
         **/
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern bool GetInvalidTargetVersion(ref AdrioTargetVersionTy pTargetVersion);
@@ -1359,7 +1358,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[out] TicketToFeedCount: feeder information.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR GetTicketFeederCountToFeedAdrio5(
@@ -1370,7 +1369,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[in] TicketToFeedCount: feeder information.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR SetTicketFeederCountToFeedAdrio5(
@@ -1381,7 +1380,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[out] pFeededTicket: count of feeded ticket.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR GetTicketFeederCountAdrio5(ref AdrioFeededTicketTy pFeededTicket);
@@ -1391,7 +1390,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[in] RstTicketFeederCount: selection of feeder to reset.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR ResetTicketFeederAdrio5(AdrioRstTicketFeederCntTy RstTicketFeederCount);
@@ -1401,7 +1400,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[in] RstTicketFeederCount: selection of feeder to reset.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR ResetTicketFeederAdrio5(UInt16 RstTicketFeederCount);
@@ -1412,7 +1411,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[out] CoinCounter: coin counter response
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR GetCurrentCoinCountAdrio5(
@@ -1423,7 +1422,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[in] CoinCounter: coin counter response selection
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR ResetCoinCountAdrio5(
@@ -1434,7 +1433,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[out] pReadInput: reading sensors states.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR GetReadInputAdrio5(ref AdrioReadInputTy pReadInput);
@@ -1444,7 +1443,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[out] pTargetVersion: target version.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR GetTargetVersion(ref AdrioTargetVersionTy pTargetVersion);
@@ -1452,7 +1451,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
         /** Function to reset the target.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR ResetTarget();
@@ -1462,7 +1461,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[out] pEventMask: mask of unmasking events flags.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR GetEventMaskAdrio5(ref AdrioEventMaskTy pEventMask);
@@ -1472,7 +1471,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[in] EventMask: mask of unmasking events selection.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR SetEventMaskAdrio5(AdrioEventMaskTy EventMask);
@@ -1482,7 +1481,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[in] EventMask: mask of unmasking events selection.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR ClrEventMaskAdrio5(AdrioEventMaskTy EventMask);
@@ -1492,7 +1491,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[in] PlayerButton: player button selection.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR ResetPlayerButtonCount(AdrioPlayerButtonTy PlayerButton);
@@ -1502,7 +1501,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[out] pPlayerButtonInfo: player buttons inforamtion.
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR GetPlayerButtonStatus(ref AdrioPlayerButtonInfoTy pPlayerButtonInfo);
@@ -1512,7 +1511,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[in] PlayerButtonLight: player buttons lights selection
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR SetPlayerButtonLight(AdrioPlayerButtonLightTy PlayerButtonLight);
@@ -1522,7 +1521,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[in] PlayerButtonLight: player buttons lights selection
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
         */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR ClrPlayerButtonLight( AdrioPlayerButtonLightTy PlayerButtonLight );
@@ -1536,7 +1535,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
          * 		[in] pFctPlayerButtonCallBack: function pointer to the player button event callback
          * Return Value: DLL error (@see KABOOM_DLL_ERROR)
          */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern KABOOM_DLL_ERROR InitLib(Int32 nSerialPort, [System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.FunctionPtr)] FuncAdrioKeyboardEvent pFctKeyboardCallBack,
@@ -1547,7 +1546,7 @@ namespace KaboomAdrioFxPlusFourFeedersDllWrapper
         /** Function to Closes the Lib instance.
          * Return Value: none
          */
-        [System.Runtime.InteropServices.DllImport("KaboomAdrioFxPlusFourFeeders",
+        [System.Runtime.InteropServices.DllImport(DLL_PATH,
             ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
             CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern void CloseLib();
