@@ -170,7 +170,7 @@ public class KaboomAdrioFxPlus : Singleton<KaboomAdrioFxPlus>
                         // After the feeder was empty, the tickets that were inside it are given
                         // again. For example, with 0 inside and a ticket value of 2, m_ticketGive
                         // grows by (2 - 0) * 2 = 4 units.
-                        m_ticketGive += (UInt16)((UInt16)(2 - m_ticketInsideFeeder) * ui16_ticketValue);
+                        m_ticketGive += (UInt16)((MAX_TICKET_INSIDE_FEEDER - m_ticketInsideFeeder) * ui16_ticketValue);
                     }
 
                     // A new send starts only while no send is running and neither flag is set.
@@ -385,7 +385,7 @@ public class KaboomAdrioFxPlus : Singleton<KaboomAdrioFxPlus>
         mb_CalculateTicketOwed = true;
         m_ticketGive += i_ticket;
         //makes sure last tick is multiple of 2
-        if ((b_finalize == true) && (Singleton<OperatorMenu>.Instance.TicketValue == 2) && ((m_ticketGive & 1) != 0))
+        if ((b_finalize == true) && (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2) && ((m_ticketGive & 1) != 0))
         {
             ++m_ticketGive;
         }
@@ -550,13 +550,13 @@ public class KaboomAdrioFxPlus : Singleton<KaboomAdrioFxPlus>
         UInt16 l_ticketValue = (UInt16)Singleton<OperatorMenu>.Instance.TicketValue;
         // The operator setting is clamped to 1 or 2 units per ticket. This keeps the divisions
         // above from using zero.
-        if (l_ticketValue < 1)
+        if (l_ticketValue < (UInt16)OperatorMenu.EOptionState.TICKET_1)
         {
-            l_ticketValue = 1;
+            l_ticketValue = (UInt16)OperatorMenu.EOptionState.TICKET_1;
         }
-        else if (l_ticketValue > 2)
+        else if (l_ticketValue > (UInt16)OperatorMenu.EOptionState.TICKET_2)
         {
-            l_ticketValue = 2;
+            l_ticketValue = (UInt16)OperatorMenu.EOptionState.TICKET_2;
         }
         return l_ticketValue;
     }

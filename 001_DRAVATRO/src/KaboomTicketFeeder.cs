@@ -142,7 +142,7 @@ internal class KaboomTicketFeeder
         mb_CalculateTicketOwed = true;
         m_ticketGive += i_ticket;
         // The last ticket of a game is made whole when a ticket is worth 2 units.
-        if ((b_finalize == true) && (i_TicketValue == 2) && ((m_ticketGive & 1) != 0))
+        if ((b_finalize == true) && (i_TicketValue == (UInt16)OperatorMenu.EOptionState.TICKET_2) && ((m_ticketGive & 1) != 0))
         {
             ++m_ticketGive;
         }
@@ -276,7 +276,7 @@ internal class KaboomTicketFeeder
                 {
                     // The tickets that were inside the feeder when it ran dry are given again.
                     mb_FeederWasEmpty = false;
-                    m_ticketGive += (UInt16)((UInt16)(MAX_TICKET_INSIDE_FEEDER - m_ticketInsideFeeder) * i_TicketValue);
+                    m_ticketGive += (UInt16)((MAX_TICKET_INSIDE_FEEDER - m_ticketInsideFeeder) * i_TicketValue);
                 }
 
                 if (((UInt16)(m_ticketGive - m_ticketGiven) / i_TicketValue) != 0)

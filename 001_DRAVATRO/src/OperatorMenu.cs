@@ -141,7 +141,7 @@ public class OperatorMenu : Singleton<OperatorMenu>
             m_CreditsPerGame = 4;
             m_GameAudioVolume = 20;
             m_AttractAudioVolume = 20;
-            m_TicketValue = 1;
+            m_TicketValue = (int)EOptionState.TICKET_1;
             m_PaymentType = PAYMENT_TYPE_CREDITS;
             m_RedemptionMode = REDEMPTION_MODE_TRUE;
             m_RedemptionUnit = REDEMPTION_UNIT_TICKETS;

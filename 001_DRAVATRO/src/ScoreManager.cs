@@ -37,7 +37,7 @@ public class ScoreManager : Singleton<ScoreManager>
             // 2.
             int currentJackpotScore = Mathf.FloorToInt((float)m_JackpotScore * Singleton<OperatorMenu>.Instance.TicketPerScore);
 
-            if (Singleton<OperatorMenu>.Instance.TicketValue == 2 && (currentJackpotScore % 2) != 0)
+            if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && (currentJackpotScore % 2) != 0)
             {
                 // If the score is odd and the ticket value is 2, we need a pair value, so add 1
                 currentJackpotScore += 1;
@@ -51,7 +51,7 @@ public class ScoreManager : Singleton<ScoreManager>
     {
         get
         {
-            if (Singleton<OperatorMenu>.Instance.TicketValue == 2 && (m_JackpotScore % 2) != 0)
+            if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && (m_JackpotScore % 2) != 0)
             {
                 // If the score is odd and the ticket value is 2, we need a pair value, so add 1
                 m_JackpotScore += 1;
@@ -73,7 +73,7 @@ public class ScoreManager : Singleton<ScoreManager>
         {
             int currentAllTimeHighscore = Mathf.FloorToInt((float)m_AllTimeHighscore * Singleton<OperatorMenu>.Instance.TicketPerScore);
 
-            if (Singleton<OperatorMenu>.Instance.TicketValue == 2 && (currentAllTimeHighscore % 2) != 0)
+            if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && (currentAllTimeHighscore % 2) != 0)
             {
                 // If the score is odd and the ticket value is 2, we need a pair value, so add 1
                 currentAllTimeHighscore += 1;
@@ -90,7 +90,7 @@ public class ScoreManager : Singleton<ScoreManager>
         {
             int currentTodayHighscore = Mathf.FloorToInt((float)m_TodayHighscore * Singleton<OperatorMenu>.Instance.TicketPerScore);
 
-            if (Singleton<OperatorMenu>.Instance.TicketValue == 2 && (currentTodayHighscore % 2) != 0)
+            if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && (currentTodayHighscore % 2) != 0)
             {
                 // If the score is odd and the ticket value is 2, we need a pair value, so add 1
                 currentTodayHighscore += 1;
@@ -203,7 +203,7 @@ public class ScoreManager : Singleton<ScoreManager>
             get
             {
                 int newDisplayedScore = Mathf.FloorToInt(m_DisplayedScore * Singleton<OperatorMenu>.Instance.TicketPerScore);
-                if (Singleton<OperatorMenu>.Instance.TicketValue == 2 && (newDisplayedScore % 2) == 1)
+                if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && (newDisplayedScore % 2) == 1)
                 {
                     // We only pay 1 ticket for 2, so when we have an impair number, add 1 to her top
                     newDisplayedScore += 1;
@@ -229,7 +229,7 @@ public class ScoreManager : Singleton<ScoreManager>
         /// </summary>
         public void AjustFinalScore()
         {
-            if (Singleton<OperatorMenu>.Instance.TicketValue == 2 && (Mathf.FloorToInt(m_Score) % 2) != 0)
+            if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && (Mathf.FloorToInt(m_Score) % 2) != 0)
                 m_Score--;
         }
 
@@ -306,7 +306,7 @@ public class ScoreManager : Singleton<ScoreManager>
         float scaledScore = i_ScoreValue * Singleton<OperatorMenu>.Instance.TicketPerScore;
         int roundScaledScore = Mathf.RoundToInt(scaledScore);
 
-        if (Singleton<OperatorMenu>.Instance.TicketValue == 2 && (roundScaledScore % 2) == 1)
+        if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && (roundScaledScore % 2) == 1)
         {
             // We only pay 1 ticket for 2, so when we have an impair number, add 1 to her top
             roundScaledScore += 1;
@@ -326,7 +326,7 @@ public class ScoreManager : Singleton<ScoreManager>
         // moved.
         float scoreConverted = scaledScore == 0f ? i_ScoreValue : (roundScaledScore / scaledScore) * i_ScoreValue;
 
-        if (Singleton<OperatorMenu>.Instance.TicketValue == 2 && Mathf.FloorToInt(scoreConverted) % 2 == 1)
+        if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && Mathf.FloorToInt(scoreConverted) % 2 == 1)
         {
             // We only pay 1 ticket for 2, so when we have an impair number, add 1 to her top
             scoreConverted += 1;
@@ -508,7 +508,7 @@ public class ScoreManager : Singleton<ScoreManager>
                            Singleton<OperatorMenu>.Instance.IsInRedemptionMode &&
                            Singleton<OperatorMenu>.Instance.IsFreeGameMode == false;
 
-        if (Singleton<OperatorMenu>.Instance.TicketValue == 1)
+        if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_1)
         {
             if (Singleton<OperatorMenu>.Instance.FixedTickets == 0)
             {
@@ -544,7 +544,7 @@ public class ScoreManager : Singleton<ScoreManager>
 
         UpdateScore();
 
-        if (Singleton<OperatorMenu>.Instance.FixedTickets == 0 && Singleton<OperatorMenu>.Instance.TicketValue == 2)
+        if (Singleton<OperatorMenu>.Instance.FixedTickets == 0 && Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2)
         {
             // Check if the player earned 1 more ticket after being rounded
             // by checking for nb ticket <= 1 at the end of the game!
@@ -621,7 +621,7 @@ public class ScoreManager : Singleton<ScoreManager>
 
         int totalTicketsEarned = 0;
 
-        int totalCurrentPlayerScore = Singleton<OperatorMenu>.Instance.TicketValue == 2 ? i_Info.RoundedScaledScore : i_Info.ScaledScore;
+        int totalCurrentPlayerScore = Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 ? i_Info.RoundedScaledScore : i_Info.ScaledScore;
 
         i_Info.m_TotalScoreWithoutBonus = totalCurrentPlayerScore;
         i_Info.m_TotalScore = totalCurrentPlayerScore;
@@ -697,8 +697,8 @@ public class ScoreManager : Singleton<ScoreManager>
     // this should be called after the end of the game for inter player calculation
     public void AjustJackpotValue()
     {
-        int rndUnscaledScore1 =  Singleton<OperatorMenu>.Instance.TicketValue == 2 ? GetPlayerScoreInfos(PlayerID.One).RoundedUnscaledScore : GetPlayerScoreInfos(PlayerID.One).UnScaledScore;
-        int rndUnscaledScore2 = Singleton<OperatorMenu>.Instance.TicketValue == 2 ?  GetPlayerScoreInfos(PlayerID.Two).RoundedUnscaledScore : GetPlayerScoreInfos(PlayerID.Two).UnScaledScore;
+        int rndUnscaledScore1 =  Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 ? GetPlayerScoreInfos(PlayerID.One).RoundedUnscaledScore : GetPlayerScoreInfos(PlayerID.One).UnScaledScore;
+        int rndUnscaledScore2 = Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 ?  GetPlayerScoreInfos(PlayerID.Two).RoundedUnscaledScore : GetPlayerScoreInfos(PlayerID.Two).UnScaledScore;
 
         int unScaledScore = rndUnscaledScore1 > rndUnscaledScore2 ? rndUnscaledScore1 : rndUnscaledScore2;
 
@@ -716,7 +716,7 @@ public class ScoreManager : Singleton<ScoreManager>
 
     private bool CheckForOddTickets(int i_ScoreValue)
     {
-        if (DRAVATRO.Singleton<OperatorMenu>.Instance.TicketValue == 2 && (i_ScoreValue % 2) != 0)
+        if (DRAVATRO.Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && (i_ScoreValue % 2) != 0)
         {
             return true;
         }
