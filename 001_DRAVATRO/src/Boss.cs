@@ -147,9 +147,9 @@ public class Boss : MonoBehaviour
 
     public void SpawnWebNetFX()
     {
-        var objForType = DRAVATRO.Singleton<PoolManager>.Instance.GetObjectForType("fxWebBossFight");
-        objForType.transform.position = new Vector3(-18.4f, 8.5f, 9.75f);
-        objForType.transform.eulerAngles = new Vector3() { y = 270 };
+        var webNetFX = DRAVATRO.Singleton<PoolManager>.Instance.GetObjectForType("fxWebBossFight");
+        webNetFX.transform.position = new Vector3(-18.4f, 8.5f, 9.75f);
+        webNetFX.transform.eulerAngles = new Vector3() { y = 270 };
     }
 
     public void SpawnGlassBreakFX()

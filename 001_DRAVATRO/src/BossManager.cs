@@ -1213,11 +1213,11 @@ public class BossManager : Singleton<BossManager>
     private void SetRumbleIndex(int i_Index)
     {
         // Camera, boss and player animators all get the same value, so their clips stay in sync.
-        m_CameraAnimator.SetFloat(BOSS_RUMBLE_INDEX, (float)i_Index);
-        m_BossAnimator.SetFloat(BOSS_RUMBLE_INDEX, (float)i_Index);
+        m_CameraAnimator.SetFloat(BOSS_RUMBLE_INDEX, i_Index);
+        m_BossAnimator.SetFloat(BOSS_RUMBLE_INDEX, i_Index);
         for(int PlayersDataIndex = 0; PlayersDataIndex < m_PlayersData.Count; ++PlayersDataIndex)
         {
-            m_PlayersData[PlayersDataIndex].m_PlayerAnimator.SetFloat(BOSS_RUMBLE_INDEX, (float)i_Index);
+            m_PlayersData[PlayersDataIndex].m_PlayerAnimator.SetFloat(BOSS_RUMBLE_INDEX, i_Index);
         }
     }
 
@@ -1245,11 +1245,11 @@ public class BossManager : Singleton<BossManager>
     {
         // The value is a whole number from 0 to 20, since the upper bound is excluded.
         int Rnd = UnityEngine.Random.Range(0, 21);
-        m_CameraAnimator.SetFloat("Variation", (float)Rnd);
-        m_BossAnimator.SetFloat("Variation", (float)Rnd);
+        m_CameraAnimator.SetFloat("Variation", Rnd);
+        m_BossAnimator.SetFloat("Variation", Rnd);
         for(int PlayersDataIndex = 0; PlayersDataIndex < m_PlayersData.Count; ++PlayersDataIndex)
         {
-            m_PlayersData[PlayersDataIndex].m_PlayerAnimator.SetFloat("Variation", (float)Rnd);
+            m_PlayersData[PlayersDataIndex].m_PlayerAnimator.SetFloat("Variation", Rnd);
         }
     }
 

@@ -351,7 +351,7 @@ public class Character : MonoBehaviour
 
     public void SetCurrentLaneInAnimator()
     {
-        m_Animator.SetFloat(LANE_FLOAT, (float)(int)m_Lane);
+        m_Animator.SetFloat(LANE_FLOAT, (int)m_Lane);
     }
 
     /// <summary>
@@ -1275,7 +1275,7 @@ public class Character : MonoBehaviour
         HUDWindow l_Hud = WindowManager.Instance.GetWindow<HUDWindow>();
         if (l_Hud != null && l_Ratios.Length > 0)
         {
-            int l_Index = Mathf.Clamp(DifficultyManager.Instance.GetCurrentTutorialAccuracyRaioIndex(), 0, l_Ratios.Length - 1);
+            int l_Index = Mathf.Clamp(DifficultyManager.Instance.GetCurrentTutorialAccuracyRatioIndex(), 0, l_Ratios.Length - 1);
             l_Hud.ShowAccuracyFx(m_CharacterId, l_Ratios[l_Index].m_Name);
         }
     }

@@ -62,8 +62,8 @@ public class CharacterActions
 				// The anchor lies at distance d from the lowered ghost point, at 30 degrees from
 				// vertical. With d = 10, it sits 8.66 above and 5 ahead along z, and x is zeroed.
 				float halfSwingAnchorDistance = webswingAnchorDistance * 0.5f;
-				float anchorHorizontalRadius = halfSwingAnchorDistance * Mathf.Sqrt(3);
-				i_Character.WebswingRotationAnchorPosition = new Vector3(0, webswingAnchorPosition.y + anchorHorizontalRadius,
+				float anchorVerticalOffset = halfSwingAnchorDistance * Mathf.Sqrt(3);
+				i_Character.WebswingRotationAnchorPosition = new Vector3(0, webswingAnchorPosition.y + anchorVerticalOffset,
 																		webswingAnchorPosition.z + halfSwingAnchorDistance);
 				characterAction = i_Character.Webswing;
 				break;

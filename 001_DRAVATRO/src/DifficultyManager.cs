@@ -178,7 +178,7 @@ public class DifficultyManager : Singleton<DifficultyManager>
         return GetCurrentDifficultySetting().m_AccuracyRatios;
     }
 
-    public int GetCurrentTutorialAccuracyRaioIndex()
+    public int GetCurrentTutorialAccuracyRatioIndex()
     {
         return GetCurrentDifficultySetting().m_TutoAccuracyRatioIndex;
     }
