@@ -5,7 +5,7 @@ using UnityEngine;
 /// Grades a tap from how far the character is from the ghost's centre. The grades (ratios) are a
 /// list ordered worst to best; the last one is the perfect grade.
 /// </summary>
-public static partial class AccuracyCalculator
+public static class AccuracyCalculator
 {
     #region Public Types
 
@@ -23,6 +23,16 @@ public static partial class AccuracyCalculator
     #endregion
 
     #region Public Methods
+
+    public static string Calculate(float i_Distance, float i_Radius)
+    {
+        return Calculate(i_Distance, i_Radius, DifficultyManager.Instance.GetCurrentAccuracyRatios());
+    }
+
+    public static AccuracyRatio GetPerfectAccuracyRatio()
+    {
+        return GetPerfectAccuracyRatio(DifficultyManager.Instance.GetCurrentAccuracyRatios());
+    }
 
     /// <summary>
     /// The name of the best grade, from the last, whose value the accuracy reaches; the first
