@@ -47,8 +47,7 @@ namespace DRAVATRO
         }
 
         /// <summary>
-        /// Posts i_Payload as JSON to i_Address/i_Action. The three flags are kept for the call
-        /// shape: what they asked of the original request queue is not known from the callers.
+        /// Posts i_Payload as JSON to i_Address/i_Action. The three flags are not read.
         /// </summary>
         public void SendRequest(string i_Action, object i_Payload, string i_Address, RequestCallback i_Callback, object i_UserData, bool i_Flag1, bool i_Flag2, bool i_Flag3)
         {
