@@ -1045,30 +1045,26 @@ public class OperatorMenu : Singleton<OperatorMenu>
             return;
         }
 
-        if (WindowID.ID.OperatorPopup == WindowID.ID.OperatorPopup)
+        // Outside attract mode the key does nothing, so the menu can only be opened between
+        // games.
+        if (Singleton<ArcadeManager>.Instance.m_InAttractMode == true)
         {
-            WindowID.ID OperatorMenuPopupID = WindowID.ID.OperatorPopup;
-            // Outside attract mode the key does nothing, so the menu can only be opened between
-            // games.
-            if (Singleton<ArcadeManager>.Instance.m_InAttractMode == true)
+            if (this.m_IsOperatorActive == true)
             {
-                if (this.m_IsOperatorActive == true)
+                // `m_IsOperatorActive` is cleared only if the popup window is actually found.
+                // If it is missing, the flag stays true and the next press tries to resume
+                // again instead of opening.
+                OperatorPopup lOperatorCanvas = Singleton<WindowManager>.Instance.GetWindow(WindowID.ID.OperatorPopup) as OperatorPopup;
+                if (lOperatorCanvas != null)
                 {
-                    // `m_IsOperatorActive` is cleared only if the popup window is actually found.
-                    // If it is missing, the flag stays true and the next press tries to resume
-                    // again instead of opening.
-                    OperatorPopup lOperatorCanvas = Singleton<WindowManager>.Instance.GetWindow(OperatorMenuPopupID) as OperatorPopup;
-                    if (lOperatorCanvas != null)
-                    {
-                        lOperatorCanvas.Resume();
-                        this.m_IsOperatorActive = false;
-                    }
+                    lOperatorCanvas.Resume();
+                    this.m_IsOperatorActive = false;
                 }
-                else
-                {
-                    Singleton<WindowManager>.Instance.AddWindow(OperatorMenuPopupID, null);
-                    this.m_IsOperatorActive = true;
-                }
+            }
+            else
+            {
+                Singleton<WindowManager>.Instance.AddWindow(WindowID.ID.OperatorPopup, null);
+                this.m_IsOperatorActive = true;
             }
         }
     }
@@ -1079,18 +1075,14 @@ public class OperatorMenu : Singleton<OperatorMenu>
     /// </summary>
     public void ToggleOperatorMenu(bool i_ManualToggle)
 	{
-		WindowID.ID OperatorMenuPopupID = WindowID.ID.OperatorPopup;
 		if (Singleton<ArcadeManager>.Instance.m_InAttractMode == true
             && i_ManualToggle == false)
 		{
-            OperatorPopup lOperatorCanvas = Singleton<WindowManager>.Instance.GetWindow(OperatorMenuPopupID) as OperatorPopup;
+            OperatorPopup lOperatorCanvas = Singleton<WindowManager>.Instance.GetWindow(WindowID.ID.OperatorPopup) as OperatorPopup;
             if (lOperatorCanvas != null)
             {
                 lOperatorCanvas.Resume();
             }
-        }
-        else
-        {
         }
     }
 

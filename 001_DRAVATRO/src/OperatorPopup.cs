@@ -322,7 +322,7 @@ public class OperatorPopup : BaseWindow
     //-------------------------------------------------------------------------
     private void SetDate(int i_Value)
     {
-        m_Settings[SETTINGS_TYPE.LR_Date.ToString()].m_DateValue = (int)i_Value;
+        m_Settings[SETTINGS_TYPE.LR_Date.ToString()].m_DateValue = i_Value;
     }
     //-------------------------------------------------------------------------
     private void SetSettingsValue(SETTINGS_TYPE i_Type, int i_Value)
@@ -331,7 +331,7 @@ public class OperatorPopup : BaseWindow
         // lacks some rows.
         if (m_Settings.ContainsKey(i_Type.ToString()))
         {
-            m_Settings[i_Type.ToString()].m_CurrentValue = (int)i_Value;
+            m_Settings[i_Type.ToString()].m_CurrentValue = i_Value;
         }
     }
     //-------------------------------------------------------------------------
@@ -680,10 +680,6 @@ public class OperatorPopup : BaseWindow
 
     public void CloseAllErrorPopup()
     {
-        // This loop has an empty body.
-        for (int i = 0; i < 4; i++)
-        {
-        }
     }
     //-------------------------------------------------------------------------
     public void OnClick_GameStats()

@@ -71,7 +71,7 @@ public class ScoreManager : Singleton<ScoreManager>
     {
         get
         {
-            int currentAllTimeHighscore = Mathf.FloorToInt((float)m_AllTimeHighscore * Singleton<OperatorMenu>.Instance.TicketPerScore);
+            int currentAllTimeHighscore = Mathf.FloorToInt(m_AllTimeHighscore * Singleton<OperatorMenu>.Instance.TicketPerScore);
 
             if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && (currentAllTimeHighscore % 2) != 0)
             {
@@ -88,7 +88,7 @@ public class ScoreManager : Singleton<ScoreManager>
     {
         get
         {
-            int currentTodayHighscore = Mathf.FloorToInt((float)m_TodayHighscore * Singleton<OperatorMenu>.Instance.TicketPerScore);
+            int currentTodayHighscore = Mathf.FloorToInt(m_TodayHighscore * Singleton<OperatorMenu>.Instance.TicketPerScore);
 
             if (Singleton<OperatorMenu>.Instance.TicketValue == (int)OperatorMenu.EOptionState.TICKET_2 && (currentTodayHighscore % 2) != 0)
             {
@@ -346,7 +346,7 @@ public class ScoreManager : Singleton<ScoreManager>
         m_AllTimeHighscore = 0;
         m_TodayHighscore = 0;
         // 120 is the default raw bonus target, the same value InitJackpot falls back to.
-        m_JackpotScore = 120;
+        m_JackpotScore = OperatorMenu.DEFAULT_STARTING_JACKPOT_VALUE;
         m_AllScores.Clear();
         m_HugeStringToSave = string.Empty;
     }
@@ -393,7 +393,7 @@ public class ScoreManager : Singleton<ScoreManager>
         // to 120.
         if (m_JackpotScore <= 0)
         {
-            m_JackpotScore = 120;
+            m_JackpotScore = OperatorMenu.DEFAULT_STARTING_JACKPOT_VALUE;
         }
 
         int maxScore = 0;
