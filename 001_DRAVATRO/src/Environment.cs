@@ -129,8 +129,8 @@ public class Environment : MonoBehaviour, ICameraCollidable
 		// Remove any sizes that are larger than the whole environment size - 10, as it would be too big to fit the last section when we end.
 		sizeList.RemoveAll((size, total) => size > total - 10f, endOfLandingDist); 
         float startSize = sizeList.Random();
-        eType siegeStartSize = ("WebswingSkylineStart" + startSize).ParseToEnum<eType>();
-        var go = LoadVisual(siegeStartSize);
+        eType startType = ("WebswingSkylineStart" + startSize).ParseToEnum<eType>();
+        var go = LoadVisual(startType);
         webswingEnvBasePos.z += startSize / 2;
         // A piece missing from the theme (null) leaves its slot empty.
         if (go != null)
@@ -148,8 +148,8 @@ public class Environment : MonoBehaviour, ICameraCollidable
 		webswingEnvBasePos.z += endOfLandingDist / 2;
 		LoadDynamicVisual("WebswingSkyline", webswingEnvBasePos, endOfLandingDist);
 		webswingEnvBasePos.z += endOfLandingDist / 2;
-		eType siegeEndSize = ("WebswingSkylineEnd" + endSize).ParseToEnum<eType>();
-		go = LoadVisual(siegeEndSize);
+		eType endType = ("WebswingSkylineEnd" + endSize).ParseToEnum<eType>();
+		go = LoadVisual(endType);
 		webswingEnvBasePos.z += endSize / 2;
 		if (go != null)
 		{

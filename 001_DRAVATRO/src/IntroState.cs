@@ -54,7 +54,6 @@ public class IntroState : GameState
             if((m_LoadingTime -= Time.deltaTime) <= 1)
             {
                 m_LevelMustReset = false;
-                CameraController.Instance.Camera.backgroundColor = CameraController.Instance.Camera.backgroundColor;
                 CameraController.Instance.Camera.clearFlags = CameraClearFlags.Skybox;
                 CameraController.Instance.SetGameplayProfile();
                 GameplayManager.Instance.Reset(false);

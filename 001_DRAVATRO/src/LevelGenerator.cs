@@ -280,7 +280,6 @@ public class LevelGenerator : Singleton<LevelGenerator> {
 	private LevelTile GenerateLevelTile() {
 
 		LevelTile newLevelTile = GetNextLevelTile();
-		LevelTile prevTile = m_LevelTiles[m_LevelTiles.Count - 1];
 
 		// The in transition must go before the level tile so the tile attaches to its end.
 		AddInTransitionTile( newLevelTile.m_PlayMode );
@@ -416,7 +415,7 @@ public class LevelGenerator : Singleton<LevelGenerator> {
 		ResourcesAsset asset = pickedWrapper.Random();
 		m_LevelTileIndex = TilePlayList.FindIndex(
 			// check if the wrapper contains the given asset, what variation is random.
-			( wrapper, left ) => PlayListWrapperContainsResourcesAsset( wrapper, left ), asset ) + 1;
+			( wrapper, tileAsset ) => PlayListWrapperContainsResourcesAsset( wrapper, tileAsset ), asset ) + 1;
 
 		return GetLevelTileFromResourcesAsset( asset );
 	}

@@ -548,7 +548,7 @@ public class LevelManager : Singleton<LevelManager>
 
     private void SetAmbianceSound(LevelTile i_Tile = null)
     {
-        ePlayMode currentMode = (ePlayMode) (i_Tile == null ? (int) ePlayMode.RUN : (int) i_Tile.m_PlayMode);
+        ePlayMode currentMode = i_Tile == null ? ePlayMode.RUN : i_Tile.m_PlayMode;
 
         if (currentMode == ePlayMode.WEBSWING)
         {

@@ -96,7 +96,7 @@ public class LevelTile : Tile
 
                 if (tCameraCuePrefab != null)
                 {
-                    m_CameraCueHandler = (Instantiate(tCameraCuePrefab) as GameObject).GetComponent<CameraCueHandler>();
+                    m_CameraCueHandler = Instantiate(tCameraCuePrefab).GetComponent<CameraCueHandler>();
                     // Strips the "(Clone)" suffix Unity appends on instantiation so the name
                     // matches the prefab's.
                     m_CameraCueHandler.gameObject.name = m_CameraCueHandler.gameObject.name.Replace("(Clone)", string.Empty);

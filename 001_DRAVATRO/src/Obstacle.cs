@@ -294,7 +294,7 @@ public class Obstacle : MonoBehaviour, ICameraCollidable
 		LoadVisual(Tile.m_PlayMode);
 	}
 
-	public void LoadVisual(LevelManager.ePlayMode m_PlayMode)
+	public void LoadVisual(LevelManager.ePlayMode i_PlayMode)
 	{
 		if (m_Visual != null || !m_CharacterActions.Any(CharacterActionHasVisual))
 		{
@@ -339,7 +339,7 @@ public class Obstacle : MonoBehaviour, ICameraCollidable
 		if (m_DualObstacle)
 		{
 			// Renderers are switched on only in single-player, or for the character with ID 0.
-			if (LevelManager.Instance.Characters.Count == 1 || m_ID == 0 )
+			if (LevelManager.Instance.Characters.Count == 1 || m_ID == PlayerID.One )
 			{
 				MeshRenderer[] renderList = m_Visual.GetComponentsInChildren<MeshRenderer>();
 				for (int i = 0; i < renderList.Length; i++)

@@ -88,7 +88,7 @@ public class ObstacleManager : Singleton<ObstacleManager>
             return "SLIDE";
         }
 
-        return action.ToString();
+        return action;
     }
 
 }

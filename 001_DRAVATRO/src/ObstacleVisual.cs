@@ -15,8 +15,7 @@ public class ObstacleVisual : MonoBehaviour
     private void OnDestroy()
     {
         if (m_ObstacleVisualObject != null &&
-            !PoolManager.IsDestroyed() &&
-            m_ObstacleVisualObject != null)
+            !PoolManager.IsDestroyed())
         {
             PoolManager.Instance.PoolObject(m_ObstacleVisualObject);
         }
