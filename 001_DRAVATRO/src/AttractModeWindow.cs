@@ -235,7 +235,7 @@ public class AttractModeWindow : BaseWindow
     if (m_GameCost > 0)
     {
       // Ensure this text fit within one line for both languages.
-      if (Singleton<OperatorMenu>.Instance.PaymentType == 0)
+      if (Singleton<OperatorMenu>.Instance.PaymentType == OperatorMenu.PAYMENT_TYPE_CREDITS)
       {
         m_LabelInsertCredits.text = Singleton<LocalizationManager>.Instance.GetString(LocID.id_AttractMode_PlayerInsertCreditsSingleLine);
       }
@@ -355,10 +355,9 @@ public class AttractModeWindow : BaseWindow
 
       UpdateWaitTimer();
 
-      bool backDoorOpen = false;
       // Select ends both countdowns at once, so the next check below moves straight to Transition.
       // While the operator popup is open it is ignored.
-      if (Singleton<DRAVATROInputManager>.Instance.GetSelectKeyDown() || backDoorOpen)
+      if (Singleton<DRAVATROInputManager>.Instance.GetSelectKeyDown())
       {
         bool isInOperatorMenu = Singleton<WindowManager>.Instance.GetWindow(WindowID.ID.OperatorPopup) != null;
         if (!isInOperatorMenu)
@@ -630,14 +629,14 @@ public class AttractModeWindow : BaseWindow
 
   private void UpdateCreditsDisplay()
   {
-    var bill1PASS = (ushort)Singleton<ArcadeManager>.Instance.GetPlayerCoinAmount(PlayerID.One);
-    var bill2PASS = (ushort)Singleton<ArcadeManager>.Instance.GetPlayerCoinAmount(PlayerID.Two);
+    var coinPlayerOne = (ushort)Singleton<ArcadeManager>.Instance.GetPlayerCoinAmount(PlayerID.One);
+    var coinPlayerTwo = (ushort)Singleton<ArcadeManager>.Instance.GetPlayerCoinAmount(PlayerID.Two);
     var isPlayerOnePlaying = Singleton<ArcadeManager>.Instance.IsPlayerPlaying(PlayerID.One);
     var isPlayerTwoPlaying = Singleton<ArcadeManager>.Instance.IsPlayerPlaying(PlayerID.Two);
 
     // With no coins (or in free mode) the waiting panel follows the local ready flags. Otherwise
     // it follows whether ArcadeManager counts a player as playing.
-    if ((Singleton<OperatorMenu>.Instance.IsFreeGameMode || bill1PASS <= 0 && bill2PASS <= 0))
+    if ((Singleton<OperatorMenu>.Instance.IsFreeGameMode || coinPlayerOne <= 0 && coinPlayerTwo <= 0))
     {
       m_Waiting.SetActive(m_SetPlayerOneReady || m_SetPlayerTwoReady);
     }
@@ -657,7 +656,7 @@ public class AttractModeWindow : BaseWindow
     }
     else
     {
-      if (Singleton<OperatorMenu>.Instance.PaymentType == 0)
+      if (Singleton<OperatorMenu>.Instance.PaymentType == OperatorMenu.PAYMENT_TYPE_CREDITS)
       {
         m_LabelInsertCredits.text = Singleton<LocalizationManager>.Instance.GetString(LocID.id_AttractMode_PlayerInsertCreditsSingleLine);
       }
@@ -873,11 +872,11 @@ public class AttractModeWindow : BaseWindow
 
   private void SpiderSenseActivation(PlayerID i_ID, string i_Trigger, float i_Distance)
   {
-    Animator SpiderSenseOne = i_ID == PlayerID.One ? m_SpiderSenseOne : m_SpiderSenseTwo;
+    Animator animator = i_ID == PlayerID.One ? m_SpiderSenseOne : m_SpiderSenseTwo;
 
     // -1 means no distance was given and is stored as 0.
     m_Distance = i_Distance == -1f ? 0f : i_Distance;
-    SpiderSenseOne.SetTrigger(i_Trigger);
+    animator.SetTrigger(i_Trigger);
     UpdateSpiderSensePosition(i_ID, Singleton<LevelManager>.Instance.GetCharacterByID(i_ID).m_SpiderSenseTarget);
   }
 

@@ -185,10 +185,10 @@ public class LEDManager : Singleton<LEDManager>
     public void TurnOffLED()
     {
         // A new struct array is all zeros, so every pixel is sent as black.
-        LedProtocolTypes.PixelTy[] esbPu8Led = new LedProtocolTypes.PixelTy[m_AmountOfLights];
+        LedProtocolTypes.PixelTy[] blackPixels = new LedProtocolTypes.PixelTy[m_AmountOfLights];
         for (int channel = 0; channel < CHANNELCOUNT; ++channel)
         {
-            AnimateChannel(channel, esbPu8Led);
+            AnimateChannel(channel, blackPixels);
         }
     }
 

@@ -70,7 +70,7 @@ public class ResultWindow : BaseWindow
 		bool firstPlayerHasWon   = false;
 		bool secondPlayerHasWon  = false;
 
-		Player playerObject = Singleton<GameplayManager>.Instance.GetSpecificPlayer(0);
+		Player playerObject = Singleton<GameplayManager>.Instance.GetSpecificPlayer(PlayerID.One);
 		if ( playerObject != null )
 		{
 			ScoreManager.ScoreInfos infos = Singleton<ScoreManager>.Instance.GetPlayerScoreInfos( PlayerID.One );
@@ -80,7 +80,7 @@ public class ResultWindow : BaseWindow
             firstPlayerActif = true;
 		}
 
-		playerObject = Singleton<GameplayManager>.Instance.GetSpecificPlayer(1);
+		playerObject = Singleton<GameplayManager>.Instance.GetSpecificPlayer(PlayerID.Two);
 		if ( playerObject != null )
 		{
 			ScoreManager.ScoreInfos infos = Singleton<ScoreManager>.Instance.GetPlayerScoreInfos( PlayerID.Two );

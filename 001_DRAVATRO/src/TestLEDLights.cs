@@ -124,11 +124,11 @@ public class TestLEDLights : MonoBehaviour
         if (mo_LEDController != null)
         {
             // A newly allocated frame is sent to all four channels before the port closes.
-            PixelTy[] m_ColorPaletteTmpList = new PixelTy[msi_FRAMESIZE];
-            mo_LEDController.SendPassThruSingleChannel(0,m_ColorPaletteTmpList);
-            mo_LEDController.SendPassThruSingleChannel(1,m_ColorPaletteTmpList);
-            mo_LEDController.SendPassThruSingleChannel(2,m_ColorPaletteTmpList);
-            mo_LEDController.SendPassThruSingleChannel(3,m_ColorPaletteTmpList);
+            PixelTy[] blackFrame = new PixelTy[msi_FRAMESIZE];
+            mo_LEDController.SendPassThruSingleChannel(0,blackFrame);
+            mo_LEDController.SendPassThruSingleChannel(1,blackFrame);
+            mo_LEDController.SendPassThruSingleChannel(2,blackFrame);
+            mo_LEDController.SendPassThruSingleChannel(3,blackFrame);
             mo_LEDController.Close();
             mo_LEDController = null;
         }
